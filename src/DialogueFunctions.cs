@@ -705,7 +705,7 @@ public class DialogueFunctions : MonoBehaviour
 	public void Autosave()
 	{
 		GameManager.dialogueSystemSaveData = PersistentDataManager.GetSaveData();
-		GameManager.SaveGame(Camera.main.transform.position, GameManager.mapManager.actualNode.id, showNotification: false);
+		GameManager.SaveGame(Camera.main.transform.position, GameManager.mapManager.actualNode.id, showScene: false);
 		GameManager.SaveSlot(1, true, true);
 	}
 

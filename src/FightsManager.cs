@@ -4,9 +4,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using UnityEngine.Video;
 using UnityEngine.SceneManagement;
-using DialogueEditor;
 
 public class FightsManager : MonoBehaviour {
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using DialogueEditor;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -920,7 +919,7 @@ public static class GameManager
         }
     }
 
-    public static void SaveGame(Vector3 cameraPosition, int actualNodeId, bool showScene)
+    public static void SaveGame(Vector3 cameraPosition, int actualNodeId, bool showScene = true)
     {
         saving = true;
         inGame = true;
@@ -935,7 +934,7 @@ public static class GameManager
         }
     }
 
-    public static void LoadGame(bool showScene)
+    public static void LoadGame(bool showScene = true)
     {
         saving = false;
         inGame = true;

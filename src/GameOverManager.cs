@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
-using DialogueEditor;
 using System.Linq;
 
 public class GameOverManager : MonoBehaviour

@@ -2,7 +2,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using DialogueEditor;
 
 
 public class HuntScavengeManager : MonoBehaviour

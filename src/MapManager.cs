@@ -443,7 +443,7 @@ public class MapManager : MonoBehaviour {
 		// cannot be entered afterwards.
 		if (!string.IsNullOrEmpty(actualPlace.enteringDialog) && actualPlace.enteringDialog != "None") {
 
-			GameManager.StartDialogue(actualPlace.enteringDialog);
+			GameManager.StartDialogue(actualPlace.enteringDialog, 0);
 			// "None" counts as having no dialog.
 			actualPlace.enteringDialog = string.Empty;
 			actualPlace.hiddenPlace = 1;
@@ -807,9 +807,9 @@ public class MapManager : MonoBehaviour {
 	/// Icons of type Item or Character get a slot. Any other type is ignored. The types are matched
 	/// exactly, so subclasses are ignored too.
 	/// </summary>
-	public void CreateNotification(string firstRow, string secondRowStarting, string secondRowEnding, bool light, List icons) {
+	public void CreateNotification(string firstRow, string secondRowStarting, string secondRowEnding, bool refreshCharacters, List listItems) {
 
-		var go = Instantiate(light ? prefabNotificationLight : prefabNotification, notificationContainer.transform);
+		var go = Instantiate(refreshCharacters ? prefabNotificationLight : prefabNotification, notificationContainer.transform);
 		go.transform.localScale = notificationContainer.transform.localScale;
 
 		var not = go.GetComponent<NotificationController>();
@@ -826,7 +826,7 @@ public class MapManager : MonoBehaviour {
 				not.secondTxtRowEnding.GetComponent<Text>().text = secondRowEnding;
 			}
 
-			foreach (var icon in icons) {
+			foreach (var icon in listItems) {
 				if (icon.GetType() == typeof(Item)) {
 					var item = icon as Item;
 
@@ -908,7 +908,7 @@ public class MapManager : MonoBehaviour {
 			GameManager.SaveGame(Camera.main.transform.position, actualNode.id);
 		} else if (text.ToLower() == "autosavegame") {
 			GameManager.SaveGame(Camera.main.transform.position, actualNode.id, false);
-			GameManager.SaveSlot(1);
+			GameManager.SaveSlot(1, true, true);
 		} else if (text.ToLower() == "loadgame") {
 			GameManager.LoadGame();
 		} else if (text.StartsWith("healpartymember ")) {
