@@ -176,6 +176,7 @@ public class MainMenuManager : MonoBehaviour
                 break;
         }
         GameManager.newCharacterCreation = true;
+        GameManager.actualScene = "CharacterCreation";
 
         // Loaded additively so the menu stays loaded underneath; the scene is then made active by
         // name.

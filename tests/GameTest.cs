@@ -24,6 +24,7 @@ public abstract class GameTest : IDisposable
         GameManager.theEnd = false;
         GameManager.actualScene = null;
         SteamManagerStatic.ShutDown();
+        OnScene("MessageBox", FillMessageBox);
     }
 
     public void Dispose()
@@ -56,12 +57,16 @@ public abstract class GameTest : IDisposable
     protected static GameObject TooltipPrefab()
     {
         GameObject prefab = Make("Tooltip");
-        prefab.AddComponent<CanvasGroup>();
+        prefab.AddComponent<CanvasGroup>().alpha = 0f;
         TooltipController tc = prefab.AddComponent<TooltipController>();
         tc.firstRowContainer = Make("FirstRow", prefab);
         tc.tooltipTitle = MakeText("Title", tc.firstRowContainer);
         tc.tooltipText = MakeText("Text", prefab);
         tc.actionsContainer = Make("Actions", prefab);
+        tc.actionPrefab = Host.Asset(Make("ActionIcon"));
+        tc.actionPrefab.AddComponent<RawImage>();
+        tc.itemPrefab = Host.Asset(Make("ItemIcon"));
+        tc.itemPrefab.AddComponent<RawImage>();
         return Host.Asset(prefab);
     }
 
@@ -85,6 +90,14 @@ public abstract class GameTest : IDisposable
         menu.versionLabel = MakeText("VersionLabel");
         menu.tooltipParent = Make("TooltipParent");
         menu.tooltipPrefab = TooltipPrefab();
+    }
+
+    /// <summary>The MessageBox scene: MessageBoxManager with its camera and text.</summary>
+    protected static void FillMessageBox()
+    {
+        MessageBoxManager box = Make("MessageBoxManager").AddComponent<MessageBoxManager>();
+        box.localCamera = Make("MessageBoxCamera");
+        box.txtObj = MakeText("MessageText");
     }
 
     protected static void StartMenu()

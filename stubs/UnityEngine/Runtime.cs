@@ -277,7 +277,9 @@ namespace UnityEngine
 
     public class CanvasGroup : Behaviour
     {
-        public float alpha { get; set; } = 1f;
+        private float opacity = 1f;
+
+        public float alpha { get { return opacity; } set { opacity = Mathf.Clamp(value, 0f, 1f); } }
         public bool interactable { get; set; } = true;
         public bool blocksRaycasts { get; set; } = true;
     }
