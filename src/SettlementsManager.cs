@@ -102,6 +102,7 @@ public class SettlementsManager : MonoBehaviour {
 	/// Chiude la scena
 	/// </summary>
 	public void CloseScene(){
+		GameManager.actualScene = "MainGame";
 		// MainGame becomes active before the panels scene is unloaded.
 		SceneManager.SetActiveScene(SceneManager.GetSceneByName("MainGame"));
 		SceneManager.UnloadSceneAsync ("SettlementsPanels");

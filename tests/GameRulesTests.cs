@@ -69,7 +69,7 @@ public class GameRulesTests : GameTest
     public void QuestStatesAndPhases()
     {
         Quest quest = GameManager.quests.Single(q => q.id == "quest_supplies");
-        MapNode target = GameManager.mapNodes.Single(n => n.id == 3);
+        MapNode target = GameManager.mapNodes.Single(n => n.id == 4);
 
         GameManager.ChangeQuestState("quest_supplies", 1);
         Assert.Equal("supplies_1", quest.currentPhaseId);

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using PixelCrushers.DialogueSystem;
+using Xunit;
 using StandIn;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -25,6 +27,7 @@ public abstract class GameTest : IDisposable
         GameManager.actualScene = null;
         SteamManagerStatic.ShutDown();
         OnScene("MessageBox", FillMessageBox);
+        SetRolls();
     }
 
     public void Dispose()
@@ -100,10 +103,271 @@ public abstract class GameTest : IDisposable
         box.txtObj = MakeText("MessageText");
     }
 
+    protected static GameObject SkillBarPrefab()
+    {
+        GameObject bar = Make("SkillBar");
+        bar.AddComponent<Text>();
+        bar.AddComponent<SkillBarManager>();
+        for (int i = 1; i <= 5; i++) Make("Level" + i, bar).AddComponent<Toggle>();
+        return Host.Asset(bar);
+    }
+
+    protected static void FillCharacterCreation()
+    {
+        CharacterCreationManager cc = Make("CharacterCreationManager").AddComponent<CharacterCreationManager>();
+        cc.localCamera = Make("CreationCamera");
+        cc.skillBarsCanvas = Make("SkillBars");
+        cc.baseCanvas = Make("BaseCanvas");
+        cc.baseCanvas.AddComponent<CanvasGroup>();
+        cc.baseCanvas.AddComponent<CanvasGroupManager>();
+        cc.pointsText = MakeText("Points");
+        cc.avatarContainer = Make("Avatar");
+        cc.avatarContainer.AddComponent<RawImage>();
+        cc.genderButton = Make("Gender");
+        cc.genderButton.AddComponent<Button>();
+        cc.genderButton.AddComponent<Image>();
+        cc.iceBackground = Make("Ice", null, false);
+        cc.buttonAvatarPrevious = Make("Previous");
+        cc.buttonAvatarNext = Make("Next");
+        cc.playerAvatar = new[] { "Avatars/Player0", "Avatars/Player1", "Avatars/Player2" };
+        cc.playerAvatarSmall = new[] { "Avatars/Player0Small", "Avatars/Player1Small", "Avatars/Player2Small" };
+        cc.playerAvatarIced = new[] { "Avatars/Player0Iced", "Avatars/Player1Iced", "Avatars/Player2Iced" };
+        cc.playerAvatarGameOver = new[] { "Avatars/Player0Over", "Avatars/Player1Over", "Avatars/Player2Over" };
+        cc.mText = new Sprite();
+        cc.fText = new Sprite();
+        cc.prefabSkillBar = SkillBarPrefab();
+        cc.tooltipPrefab = TooltipPrefab();
+        cc.tooltipParent = Make("TooltipParent");
+    }
+
+    protected static void FillCutScene()
+    {
+        CutSceneManager cs = Make("CutSceneManager").AddComponent<CutSceneManager>();
+        cs.button1 = Make("Intro1");
+        cs.button2 = Make("Intro2", null, false);
+        cs.eventSystem = Make("EventSystem");
+        cs.cutscene = new[] { Make("Intro", null, false), Make("Outro", null, false) };
+    }
+
+    protected static void FillMapCamera()
+    {
+        GameObject camera = Make("Main Camera");
+        camera.tag = "MainCamera";
+        camera.AddComponent<Camera>();
+    }
+
     protected static void StartMenu()
     {
         OnScene("MainMenu", FillMainMenu);
         SceneManager.LoadScene("MainMenu");
         Host.Frame();
+    }
+
+    /// <summary>From the menu's new game to character creation, on the difficulty button named.</summary>
+    protected static void OpenCharacterCreation(string difficultyButton)
+    {
+        OnScene("CharacterCreation", FillCharacterCreation);
+        StartMenu();
+        GameObject button = Make(difficultyButton);
+        button.AddComponent<Outline>().enabled = false;
+        GameManager.mainMenuManager.OpenDifficulty();
+        GameManager.mainMenuManager.SelectNewDifficulty(button);
+        Host.Frame();
+    }
+
+    protected static GameObject Prefab(string name, params System.Type[] components)
+    {
+        GameObject go = Make(name);
+        foreach (System.Type t in components) go.AddComponent(t);
+        return Host.Asset(go);
+    }
+
+    protected static GameObject WithText(string name)
+    {
+        GameObject go = Make(name);
+        MakeText("Count", go);
+        return go;
+    }
+
+    /// <summary>The MainGame scene: the camera, MapManager with its canvases, counters, console, icons and prefabs.</summary>
+    protected static void FillMainGame()
+    {
+        GameObject camera = Make("Main Camera");
+        camera.tag = "MainCamera";
+        camera.AddComponent<Camera>();
+        camera.AddComponent<CameraController>();
+        MapManager map = Make("MapManager").AddComponent<MapManager>();
+        map.sfxSpeaker = Make("MapSfx").AddComponent<AudioSource>();
+        map.musicSpeaker = Make("MapMusic").AddComponent<AudioSource>();
+        map.ambient = new AudioClip[] { null };
+        map.worldSpaceCanvas = Make("WorldSpaceCanvas");
+        map.worldSpaceCanvas.transform.localScale = new Vector3(0.01f, 0.01f, 1f);
+        map.placesCanvas = Make("PlacesCanvas");
+        map.notificationContainer = Make("Notifications");
+        map.foodImage = WithText("Food");
+        map.bulletsImage = WithText("Bullets");
+        map.medicinesImage = WithText("Medicines");
+        map.charactersBar = Make("CharactersBar");
+        map.console = Make("Console", null, false);
+        Make("ConsoleInput", map.console).AddComponent<InputField>();
+        map.iconEden = Make("IconEden", null, false);
+        map.iconTemple = Make("IconTemple", null, false);
+        map.iconRobert = Make("IconRobert", null, false);
+        map.iconMorgan = Make("IconMorgan", null, false);
+        map.tooltipPrefab = TooltipPrefab();
+        map.tooltipParent = Make("MapTooltips");
+
+        GameObject node = Make("Node");
+        NodeController nc = node.AddComponent<NodeController>();
+        nc.walks = new AudioClip[] { null };
+        nc.innerNode = Make("InnerNode", node);
+        nc.targetObject = Make("Target", node, false);
+        Make("NodeButton", node).AddComponent<Button>();
+        Make("NodeImage", node).AddComponent<RawImage>();
+        map.prefabNode = Host.Asset(node);
+
+        map.prefabPlace = PlacePrefab("Place");
+        map.prefabSettlement = PlacePrefab("Settlement");
+
+        GameObject player = Make("PlayerMarker");
+        player.tag = "Player";
+        player.AddComponent<Mover>().canvasDeactivationDistance = 0.05f;
+        map.prefabPlayer = Host.Asset(player);
+        map.prefabPlayerCharacter = CharacterPrefab("PlayerCard");
+        map.prefabCharacter = CharacterPrefab("CharacterCard");
+
+        map.prefabNotification = NotificationPrefab("Notification");
+        map.prefabNotificationLight = NotificationPrefab("NotificationLight");
+        map.prefabItemSlot = Prefab("ItemSlot", typeof(RawImage));
+        map.prefabAvatarSlot = Prefab("AvatarSlot", typeof(RawImage));
+    }
+
+    private static GameObject PlacePrefab(string name)
+    {
+        GameObject place = Make(name);
+        PlacesController pc = place.AddComponent<PlacesController>();
+        pc.lootSlider = Make("Loot", place);
+        pc.lootSlider.AddComponent<Slider>();
+        pc.dangerSlider = Make("Danger", place);
+        pc.dangerSlider.AddComponent<Slider>();
+        pc.placeNameObject = MakeText("Name", place);
+        pc.placeDescriptionObject = MakeText("Description", place);
+        pc.placeTargetObject = Make("Target", place);
+        Make("PlaceImage", place).AddComponent<RawImage>();
+        return Host.Asset(place);
+    }
+
+    private static GameObject CharacterPrefab(string name)
+    {
+        GameObject card = Make(name);
+        CharacterMapController cmc = card.AddComponent<CharacterMapController>();
+        cmc.characterImage = Make("Image", card);
+        cmc.characterImage.AddComponent<RawImage>();
+        cmc.maskImageFreeze = Make("Mask", card);
+        cmc.characterImageFreeze = Make("Freeze", card);
+        cmc.characterImageFreeze.AddComponent<RawImage>();
+        cmc.buttonMedkit = Make("Medkit", card);
+        cmc.buttonMedkit.AddComponent<Button>();
+        cmc.buttonDialogue = Make("Talk", card);
+        cmc.buttonDialogue.AddComponent<Button>();
+        cmc.noWeaponAlert = Make("NoWeapon", card);
+        return Host.Asset(card);
+    }
+
+    private static GameObject NotificationPrefab(string name)
+    {
+        GameObject n = Make(name);
+        NotificationController not = n.AddComponent<NotificationController>();
+        not.firstTxtRow = MakeText("First", n);
+        not.secondTxtRowStarting = MakeText("SecondStart", n);
+        not.secondTxtRowEnding = MakeText("SecondEnd", n);
+        not.iconsContainer = Make("Icons", n);
+        return Host.Asset(n);
+    }
+
+    /// <summary>The Dialogue scene: DialogueFunctions with its three UIs, backgrounds, images and borders.</summary>
+    protected static void FillDialogue()
+    {
+        DialogueFunctions df = Make("DialogueFunctions").AddComponent<DialogueFunctions>();
+        df.localCamera = Make("DialogueCamera");
+        df.dialogueManagerBase = Make("DialogueManager");
+        df.dialogueBackground = Make("Background");
+        df.dialogueBackground.AddComponent<RawImage>();
+        df.dialogueBackgroundCutScene = Make("CutSceneBackground");
+        df.dialogueBackgroundCutScene.AddComponent<RawImage>();
+        df.dialogueImage = Make("Image");
+        df.dialogueImage.AddComponent<RawImage>();
+        df.dialogueImage.AddComponent<CanvasGroup>();
+        df.dialogueImage.AddComponent<CanvasGroupManager>();
+        df.dialogueImageEvents = Make("EventImage");
+        df.dialogueImageEvents.AddComponent<RawImage>();
+        df.dialogueImageBorder = Make("Border");
+        df.dialogueImageBorder.AddComponent<RawImage>();
+        df.dialogueImageEventsBorder = Make("EventBorder");
+        df.dialogueImageEventsBorder.AddComponent<RawImage>();
+        df.dialogueUI = Make("DialogueUI");
+        df.dialogueUI.AddComponent<PixelCrushers.DialogueSystem.UnityUIDialogueUI>();
+        df.eventUI = Make("EventUI");
+        df.eventUI.AddComponent<PixelCrushers.DialogueSystem.UnityUIDialogueUI>();
+        df.cutsceneUI = Make("CutsceneUI");
+        df.cutsceneUI.AddComponent<PixelCrushers.DialogueSystem.UnityUIDialogueUI>();
+        df.responsePortrait = Make("Portrait");
+        df.responsePortrait.AddComponent<RawImage>();
+        df.smallBorder = new Texture2D();
+        df.mediumBorder = new Texture2D();
+        df.bigBorder = new Texture2D();
+    }
+
+    /// <summary>Lets the Dialogue scene start the pending conversation, plays its script, then ends it.</summary>
+    protected static void PlayConversation(System.Action script = null)
+    {
+        Host.Frame();
+        Assert.True(DialogueManager.IsConversationActive);
+        if (script != null) script();
+        DialogueManager.StopConversation();
+        Host.Frame();
+    }
+
+    /// <summary>
+    /// A new game from the menu as the player plays it: Explorer difficulty, a few skills, the
+    /// cutscene, the map and the tutorial dialogues, which end on the map at the start node.
+    /// </summary>
+    protected static void NewGame()
+    {
+        foreach (string c in new[] { GameManager.startTutorialDialogue, "Tutorial/Start", "Tutorial/Moving", "Tutorial/Tutorial End" })
+            DialogueManager.AddConversation("EN/" + c);
+        OpenCharacterCreation("ExplorerImageButton");
+        foreach (string skill in new[] { "skill_athletics", "skill_exploration", "skill_hunt", "skill_scavenging", "skill_melee", "skill_firearms" })
+            GameManager.skills.Single(s => s.id == skill).skillBarObj.GetComponent<SkillBarManager>().LevelSelected(skill == "skill_athletics" ? 2 : 1);
+        OnScene("CutScene", FillCutScene);
+        OnScene("MainGame", FillMainGame);
+        OnScene("Dialogue", FillDialogue);
+        GameManager.characterCreationManager.StartGameCommand(true);
+        Host.Frame();
+        UnityEngine.Object.FindObjectOfType<CutSceneManager>().NextScene("nextScene_mainGame");
+        PlayConversation();
+        PlayConversation(() => Lua.Call("EndTutorial"));
+        PlayConversation();
+        Host.Frame();
+    }
+
+    /// <summary>Random numbers that the game's rolls take in turn (each kept within the roll's range), then random ones.</summary>
+    protected static void SetRolls(params int[] values)
+    {
+        typeof(Utilities).GetField("rnd").SetValue(null, new Rolls(values));
+    }
+
+    private class Rolls : System.Random
+    {
+        private readonly System.Collections.Generic.Queue<int> queued;
+
+        public Rolls(int[] values) { queued = new System.Collections.Generic.Queue<int>(values); }
+
+        public override int Next(int minValue, int maxValue)
+        {
+            if (queued.Count == 0) return base.Next(minValue, maxValue);
+            int v = queued.Dequeue();
+            return maxValue <= minValue ? minValue : System.Math.Min(System.Math.Max(v, minValue), maxValue - 1);
+        }
     }
 }

@@ -8,59 +8,6 @@ using Xunit;
 
 public class MenuTests : GameTest
 {
-    private static GameObject SkillBarPrefab()
-    {
-        GameObject bar = Make("SkillBar");
-        bar.AddComponent<Text>();
-        bar.AddComponent<SkillBarManager>();
-        for (int i = 1; i <= 5; i++) Make("Level" + i, bar).AddComponent<Toggle>();
-        return Host.Asset(bar);
-    }
-
-    private static void FillCharacterCreation()
-    {
-        CharacterCreationManager cc = Make("CharacterCreationManager").AddComponent<CharacterCreationManager>();
-        cc.localCamera = Make("CreationCamera");
-        cc.skillBarsCanvas = Make("SkillBars");
-        cc.baseCanvas = Make("BaseCanvas");
-        cc.baseCanvas.AddComponent<CanvasGroup>();
-        cc.baseCanvas.AddComponent<CanvasGroupManager>();
-        cc.pointsText = MakeText("Points");
-        cc.avatarContainer = Make("Avatar");
-        cc.avatarContainer.AddComponent<RawImage>();
-        cc.genderButton = Make("Gender");
-        cc.genderButton.AddComponent<Button>();
-        cc.genderButton.AddComponent<Image>();
-        cc.iceBackground = Make("Ice", null, false);
-        cc.buttonAvatarPrevious = Make("Previous");
-        cc.buttonAvatarNext = Make("Next");
-        cc.playerAvatar = new[] { "Avatars/Player0", "Avatars/Player1", "Avatars/Player2" };
-        cc.playerAvatarSmall = new[] { "Avatars/Player0Small", "Avatars/Player1Small", "Avatars/Player2Small" };
-        cc.playerAvatarIced = new[] { "Avatars/Player0Iced", "Avatars/Player1Iced", "Avatars/Player2Iced" };
-        cc.playerAvatarGameOver = new[] { "Avatars/Player0Over", "Avatars/Player1Over", "Avatars/Player2Over" };
-        cc.mText = new Sprite();
-        cc.fText = new Sprite();
-        cc.prefabSkillBar = SkillBarPrefab();
-        cc.tooltipPrefab = TooltipPrefab();
-        cc.tooltipParent = Make("TooltipParent");
-    }
-
-    private static void FillCutScene()
-    {
-        CutSceneManager cs = Make("CutSceneManager").AddComponent<CutSceneManager>();
-        cs.button1 = Make("Intro1");
-        cs.button2 = Make("Intro2", null, false);
-        cs.eventSystem = Make("EventSystem");
-        cs.cutscene = new[] { Make("Intro", null, false), Make("Outro", null, false) };
-    }
-
-    private static void FillMapCamera()
-    {
-        GameObject camera = Make("Main Camera");
-        camera.tag = "MainCamera";
-        camera.AddComponent<Camera>();
-    }
-
     private static SkillBarManager Bar(string skillId)
     {
         return GameManager.skills.Single(s => s.id == skillId).skillBarObj.GetComponent<SkillBarManager>();
@@ -69,17 +16,6 @@ public class MenuTests : GameTest
     private static Toggle Level(string skillId, int level)
     {
         return GameManager.skills.Single(s => s.id == skillId).skillBarObj.GetComponentsInChildren<Toggle>(true).Single(t => t.name == "Level" + level);
-    }
-
-    private void OpenCharacterCreation(string difficultyButton)
-    {
-        OnScene("CharacterCreation", FillCharacterCreation);
-        StartMenu();
-        GameObject button = Make(difficultyButton);
-        button.AddComponent<Outline>().enabled = false;
-        GameManager.mainMenuManager.OpenDifficulty();
-        GameManager.mainMenuManager.SelectNewDifficulty(button);
-        Host.Frame();
     }
 
     [Fact]
