@@ -351,6 +351,140 @@ public abstract class GameTest : IDisposable
         Host.Frame();
     }
 
+    private static GameObject EquipSlot(string name, string image, string slot)
+    {
+        GameObject go = Make(name);
+        Make("EmptyImage", go).AddComponent<RawImage>();
+        GameObject equip = Make(image, go, false);
+        equip.AddComponent<RawImage>();
+        equip.AddComponent<ItemController>().actualSlot = slot;
+        equip.AddComponent<ButtonExtended>();
+        return go;
+    }
+
+    private static GameObject Toggled(string name)
+    {
+        GameObject go = Make(name);
+        go.AddComponent<Toggle>();
+        return go;
+    }
+
+    /// <summary>The Inventory scene: InventoryManager with its panels, slots, grids, prefabs and labels.</summary>
+    protected static void FillInventory()
+    {
+        InventoryManager im = Make("InventoryManager").AddComponent<InventoryManager>();
+        im.localCamera = Make("InventoryCamera");
+        GameObject slot = Make("Slot");
+        slot.AddComponent<RawImage>();
+        InventorySlotController isc = slot.AddComponent<InventorySlotController>();
+        slot.AddComponent<ButtonExtended>();
+        isc.objCounter = WithText("Counter");
+        isc.objCounter.transform.SetParent(slot.transform, false);
+        isc.chanceStar = Make("Star", slot);
+        GameObject item = Make("Item", slot);
+        item.AddComponent<ItemController>();
+        Make("InnerItem", item, false).AddComponent<RawImage>();
+        im.prefabInventorySlot = Host.Asset(slot);
+        im.actionPrefab = Prefab("Action", typeof(RawImage), typeof(ActionController));
+        im.charactersPanelButton = Toggled("CharactersButton");
+        im.craftingPanelButton = Toggled("CraftingButton");
+        im.endFightPanelButton = Toggled("EndFightButton");
+        im.endHuntingPanelButton = Toggled("EndHuntButton");
+        im.endScavengingPanelButton = Toggled("EndScavengingButton");
+        im.tradePanelButton = Toggled("TradeButton");
+        im.inventoryCanvas = Make("InventoryCanvas");
+        im.inventoryGrid = Make("InventoryGrid");
+        im.inventoryGrid.transform.localPosition = new Vector3(-5f, 0f, 0f);
+        ((RectTransform)im.inventoryGrid.transform).sizeDelta = new Vector2(4f, 4f);
+        im.inventoryContentGrid = Make("InventoryContent", im.inventoryGrid);
+        im.slotsNumber = MakeText("SlotsNumber");
+        im.trashCan = Make("TrashCan");
+        im.trashCan.transform.localPosition = new Vector3(0f, -5f, 0f);
+        Make("DiscardBorder", im.trashCan, false);
+        im.foodImage = WithText("Food");
+        im.bulletsImage = WithText("Bullets");
+        im.medicinesImage = WithText("Medicines");
+        im.characterPanel = Make("CharacterPanel");
+        im.slotArmor = EquipSlot("SlotArmor", "EquipImage", "Armor");
+        im.slotArmor.transform.localPosition = new Vector3(5f, 5f, 0f);
+        im.slotWeapon1 = EquipSlot("SlotWeapon1", "EquipImage", "Weapon1");
+        im.slotWeapon1.transform.localPosition = new Vector3(5f, 0f, 0f);
+        im.slotWeapon2 = EquipSlot("SlotWeapon2", "EquipImage", "Weapon2");
+        im.slotWeapon2.transform.localPosition = new Vector3(5f, -5f, 0f);
+        im.characterName = MakeText("CharacterName");
+        im.characterAvatar = Make("CharacterAvatar");
+        im.characterAvatar.AddComponent<RawImage>();
+        im.skillMeleeValue = MakeText("Melee");
+        im.skillBowValue = MakeText("Bow");
+        im.skillFirearmsValue = MakeText("Firearms");
+        im.characterActionsSlots = Make("CharacterActions");
+        im.meleeActionsSlots = Make("MeleeActions");
+        im.bowActionsSlots = Make("BowActions");
+        im.firearmsActionsSlots = Make("FirearmsActions");
+        im.armorActionsSlots = Make("ArmorActions");
+        im.firstWeaponActionsSlots = Make("Weapon1Actions");
+        im.secondWeaponActionsSlots = Make("Weapon2Actions");
+        im.craftingPanel = Make("CraftingPanel", null, false);
+        im.slotCrafting1 = EquipSlot("SlotCrafting1", "CraftingImage", "Crafting1");
+        im.slotCrafting1.transform.localPosition = new Vector3(10f, 5f, 0f);
+        im.slotCrafting2 = EquipSlot("SlotCrafting2", "CraftingImage", "Crafting2");
+        im.slotCrafting2.transform.localPosition = new Vector3(10f, 0f, 0f);
+        im.slotCraftingResult = EquipSlot("SlotCraftingResult", "CraftingResultImage", "CraftingResult");
+        im.craftingButton = Make("CraftButton");
+        im.craftingButton.AddComponent<Button>();
+        im.recipesContentGrid = Make("Recipes");
+        im.endEventPanel = Make("EndEventPanel", null, false);
+        im.endEventLootGrid = Make("LootGrid");
+        im.endFightImage = Make("EndFightImage");
+        im.endHuntImage = Make("EndHuntImage");
+        im.endScavengingImage = Make("EndScavengingImage");
+        im.endEventAvatars = new GameObject[7];
+        for (int i = 0; i < 7; i++)
+        {
+            im.endEventAvatars[i] = Make("Avatar" + i);
+            Make("CharacterImage", im.endEventAvatars[i]).AddComponent<RawImage>();
+            GameObject mask = Make("MaskImageFreeze", im.endEventAvatars[i]);
+            Make("CharacterImageFreeze", mask).AddComponent<RawImage>();
+        }
+        im.endEventTitle = MakeText("EndEventTitle");
+        im.endEventMessage = MakeText("EndEventMessage");
+        im.buttonTakeAll = Make("TakeAll");
+        im.buttonTakeAll.AddComponent<Button>();
+        im.traderPanel = Make("TraderPanel", null, false);
+        im.traderGrid = Make("TraderGrid");
+        im.traderGrid.transform.localPosition = new Vector3(-5f, 10f, 0f);
+        ((RectTransform)im.traderGrid.transform).sizeDelta = new Vector2(4f, 4f);
+        im.traderContentGrid = Make("TraderContent", im.traderGrid);
+        im.traderName = MakeText("TraderName");
+        im.traderAvatar = Make("TraderAvatar");
+        im.traderAvatar.AddComponent<RawImage>();
+        im.buttonTrade = Make("TradeConfirm");
+        im.buttonTrade.AddComponent<Button>();
+        im.giveValue = MakeText("Give");
+        im.takeValue = MakeText("Take");
+        im.tooltipPrefab = TooltipPrefab();
+        im.tooltipParent = Make("InventoryTooltips");
+    }
+
+    protected static void FillHuntingScavenging()
+    {
+        HuntScavengeManager hs = Make("HuntScavengeManager").AddComponent<HuntScavengeManager>();
+        hs.localCamera = Make("HuntCamera");
+        hs.lootSlider = Make("Loot");
+        hs.lootSlider.AddComponent<Slider>();
+        hs.dangerSlider = Make("Danger");
+        hs.dangerSlider.AddComponent<Slider>();
+        hs.panelImage = Make("Panel");
+        hs.panelImage.AddComponent<RawImage>();
+        hs.titleText = MakeText("Title");
+        hs.descriptionText = MakeText("Description");
+        hs.initialPanel = Make("Initial");
+        hs.workTime = 1f;
+        hs.bar = Make("Bar", null, false);
+        Make("Fill", hs.bar).AddComponent<Image>();
+        hs.buttons = Make("Buttons");
+    }
+
     /// <summary>Random numbers that the game's rolls take in turn (each kept within the roll's range), then random ones.</summary>
     protected static void SetRolls(params int[] values)
     {

@@ -253,25 +253,6 @@ public class MapTests : GameTest
         Assert.True(note == null);
     }
 
-    private static void FillHuntingScavenging()
-    {
-        HuntScavengeManager hs = Make("HuntScavengeManager").AddComponent<HuntScavengeManager>();
-        hs.localCamera = Make("HuntCamera");
-        hs.lootSlider = Make("Loot");
-        hs.lootSlider.AddComponent<Slider>();
-        hs.dangerSlider = Make("Danger");
-        hs.dangerSlider.AddComponent<Slider>();
-        hs.panelImage = Make("Panel");
-        hs.panelImage.AddComponent<RawImage>();
-        hs.titleText = MakeText("Title");
-        hs.descriptionText = MakeText("Description");
-        hs.initialPanel = Make("Initial");
-        hs.workTime = 1f;
-        hs.bar = Make("Bar", null, false);
-        Make("Fill", hs.bar).AddComponent<Image>();
-        hs.buttons = Make("Buttons");
-    }
-
     private static PlacesController Place(string id)
     {
         return Map.placesCanvas.GetComponentsInChildren<PlacesController>().Single(p => p.placeId == id);

@@ -340,6 +340,23 @@ namespace UnityEngine
             ((RectTransform)to).sizeDelta = ((RectTransform)from).sizeDelta;
         }
 
+        /// <summary>
+        /// As the engine's serializer does for a new component: its inspector fields (public or
+        /// [SerializeField]) of list, array and string types are never null.
+        /// </summary>
+        internal static void SerializedDefaults(Component c)
+        {
+            if (c.GetType().Assembly == typeof(Object).Assembly) return;
+            for (Type t = c.GetType(); t != null && !plumbing.Contains(t) && t != typeof(Behaviour); t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if ((!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) || f.IsInitOnly || f.GetValue(c) != null) continue;
+                    if (f.FieldType == typeof(string)) f.SetValue(c, string.Empty);
+                    else if (f.FieldType.IsArray) f.SetValue(c, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+                    else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(f.FieldType));
+                }
+        }
+
         private static readonly Type[] plumbing = { typeof(Object), typeof(Component), typeof(MonoBehaviour) };
 
         private static void CopyFields(Component from, Component to, Dictionary<Object, Object> map)

@@ -48,6 +48,7 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             Component c = (Component)Activator.CreateInstance(type, true);
+            Engine.SerializedDefaults(c);
             c.owner = this;
             components.Add(c);
             if (activeInHierarchy && !Engine.Deferring(this)) Engine.Wake(c);
