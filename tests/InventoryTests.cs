@@ -154,4 +154,171 @@ public class InventoryTests : GameTest
         Assert.Equal(0, Qty("item_scrap"));
         Assert.Equal(1, Qty("item_spear"));
     }
+
+    private static void Scavenge(string placeId, params int[] rolls)
+    {
+        OnScene("HuntingScavenging", FillHuntingScavenging);
+        OnScene("Inventory", FillInventory);
+        GameManager.tutorialHunting = GameManager.tutorialScavenging = GameManager.tutorialInventory = false;
+        Host.Frame();
+        GameManager.mapManager.placesCanvas.GetComponentsInChildren<PlacesController>().Single(p => p.placeId == placeId).SelectPlace();
+        Host.Frame();
+        SetRolls(rolls);
+        GameManager.huntScavengeManager.StartPlace();
+        Host.Frame();
+        Inv.ChangeView(GameManager.actualInventoryMode);
+    }
+
+    [Fact]
+    public void EndOfEventLootTakesWhatFitsAndAdvancesTheQuest()
+    {
+        DialogueManager.AddConversation("EN/Quests/Supplies Ruins");
+        NewGame();
+        GameManager.ChangeQuestState("quest_supplies", 1);
+        GameManager.ChangeQuestPhase("quest_supplies");
+        MapPlace ruins = GameManager.mapManager.actualNode.MapPlaces.Single(p => p.id == "place_ruins");
+        ruins.unlockLootPackagesChance = true;
+        ruins.chanceLoot.AddRange(GameManager.UnfoldLoot("loot_ruinsChance", true));
+
+        // Rolls: no chance, no danger, the package, no random weapon, the flavour text.
+        Scavenge("place_ruins", 99, 99, 0, 0, 0);
+        Assert.Equal(2, GameManager.actualInventoryMode);
+        Assert.DoesNotContain("HuntingScavenging", Host.LoadedScenes);
+        Assert.Equal(GameManager.GetLocalizedString("string_inventoryEndScavengingTitle"), Inv.endEventTitle.GetComponent<Text>().text);
+        Assert.Equal(GameManager.GetLocalizedString("string_flavor_scavenging1"), Inv.endEventMessage.GetComponent<Text>().text);
+        Assert.True(Inv.endScavengingImage.activeSelf);
+        Assert.Equal(new[] { "item_scrap", "item_recipeBandage", "SmokeGrenade" }, Inv.endEventLootGrid.GetComponentsInChildren<InventorySlotController>().Select(s => s.containedObj.id));
+        Assert.True(Slot(Inv.endEventLootGrid, "SmokeGrenade").chanceStar.activeSelf);
+        Assert.False(ruins.unlockLootPackagesChance);
+
+        int bullets = Qty("item_bullets");
+        RightClick(Slot(Inv.endEventLootGrid, "item_scrap"));
+        Assert.Equal(1, Qty("item_scrap"));
+        Assert.Equal(bullets, Qty("item_bullets"));
+
+        // Closing with loot left asks; no stays.
+        Inv.CloseScene(true);
+        Assert.Equal("box_lootAvailable", GameManager.actualMessageBox);
+        GameManager.ResolveMessageBox(0);
+        Assert.Equal("Inventory", SceneManager.GetActiveScene().name);
+
+        Inv.TakeAll();
+        Assert.Equal(1, Qty("item_recipeBandage"));
+        Assert.Equal(1, Qty("SmokeGrenade"));
+        Assert.Empty(Inv.loot);
+        Inv.CloseScene(true);
+        Assert.Equal("Quests/Supplies Ruins", GameManager.actualDialogue);
+        Assert.Equal("supplies_3", GameManager.quests.Single(q => q.id == "quest_supplies").currentPhaseId);
+    }
+
+    [Fact]
+    public void LootWithinFreeSlots()
+    {
+        NewGame();
+        GameManager.AddItemToInventory("item_scrap", GameManager.startingInventorySlots - GameManager.inventoryOccupiedSlots - 1);
+        // Rolls: no chance, no danger, the package, three random components (cloth twice, scrap).
+        Scavenge("place_forest", 99, 99, 0, 3, 0, 1, 0);
+        Assert.Equal(1, GameManager.actualInventoryMode);
+        Assert.Equal(3, Inv.loot.Single(i => i.id == "item_cloth").quantity);
+        int food = Qty("item_food");
+
+        // Resourceable meat always goes in as food; the cloth stack doesn't fit whole.
+        Inv.TakeAll();
+        Assert.Equal(food + 2 * 3, Qty("item_food"));
+        Assert.Equal(0, Qty("item_cloth"));
+        Assert.Equal(3, Inv.loot.Single(i => i.id == "item_cloth").quantity);
+
+        // One by one, only what fits in the free slots.
+        RightClick(Slot(Inv.endEventLootGrid, "item_cloth"));
+        Assert.Equal(1, Qty("item_cloth"));
+        Assert.Equal(2, Inv.loot.Single(i => i.id == "item_cloth").quantity);
+        Assert.All(Inv.lootObjects.Select(o => o.GetComponent<InventorySlotController>()), s => Assert.Equal((int)SlotStates.Lock, s.slotState));
+
+        Inv.CloseScene(false);
+        Assert.Equal("MainGame", SceneManager.GetActiveScene().name);
+        Assert.Null(GameManager.mapManager.actualPlace);
+    }
+
+    [Fact]
+    public void TradingBuysSellsConfirmsAndUndoes()
+    {
+        NewGame();
+        GameManager.AddItemToInventory("item_cloth", 2);
+        OnScene("Inventory", FillInventory);
+        GameManager.tutorialTrading = false;
+        InputField console = GameManager.mapManager.console.GetComponentInChildren<InputField>(true);
+        console.text = "opentrade trader_junkyard";
+        GameManager.mapManager.TestConsoleText();
+        SetRolls(1, 0);
+        Host.Frame();
+        Inv.ChangeView(4);
+        Trader trader = GameManager.traders.Single();
+        Assert.Equal(GameManager.timeRespawnTrader, trader.timeRespawn);
+        Assert.Equal("Junkyard Trader", Inv.traderName.GetComponent<Text>().text);
+        Assert.Equal(new[] { "item_medicines", "item_knife", "item_bow", "item_cloth" }, trader.Store.Select(i => i.id));
+        int bullets = Qty("item_bullets");
+
+        // Buying moves an item into the trade at its sell price; what the balance can't pay locks.
+        RightClick(Slot(Inv.traderContentGrid, "item_knife"));
+        Assert.Equal(6, Inv.actualGiveValue);
+        Assert.Equal(bullets - 6, Inv.actualBulletBalance);
+        Assert.Equal(0, trader.Store.Single(i => i.id == "item_knife").quantity);
+        Assert.Equal((int)SlotStates.Lock, Slot(Inv.traderContentGrid, "item_bow").slotState);
+        Assert.Equal((int)SlotStates.TradeSlot, Slot(Inv.inventoryContentGrid, "item_knife").containedObj.slotState);
+
+        // Selling at the buy price, at least 1.
+        RightClick(Slot(Inv.inventoryContentGrid, "item_cloth"));
+        Assert.Equal(1, Inv.actualTakeValue);
+        Assert.Equal(1, Qty("item_cloth"));
+        Assert.True(Inv.buttonTrade.GetComponent<Button>().interactable);
+
+        Inv.FinalizeTrade();
+        Assert.Equal(bullets - 5, Qty("item_bullets"));
+        Assert.Equal(1, Qty("item_knife"));
+        Assert.Equal(3, trader.Store.Single(i => i.id == "item_cloth").quantity);
+        Assert.Empty(Inv.purchasedItems);
+
+        // An unconfirmed trade asks on closing, and confirmed gives everything back.
+        RightClick(Slot(Inv.traderContentGrid, "item_cloth"));
+        RightClick(Slot(Inv.inventoryContentGrid, "item_knife"));
+        Assert.Equal(2, trader.Store.Single(i => i.id == "item_cloth").quantity);
+        Assert.Equal(0, Qty("item_knife"));
+        Inv.CloseScene(true);
+        Assert.Equal("box_tradeAvailable", GameManager.actualMessageBox);
+        GameManager.ResolveMessageBox(1);
+        Assert.Equal(3, trader.Store.Single(i => i.id == "item_cloth").quantity);
+        Assert.Equal(1, Qty("item_knife"));
+        Assert.Equal(bullets - 5, Qty("item_bullets"));
+        Assert.Equal("MainGame", SceneManager.GetActiveScene().name);
+
+        // The store stays until its timer runs out.
+        trader.Store.Single(i => i.id == "item_bow").quantity = 0;
+        GameManager.OpenTrader("trader_junkyard");
+        Host.Frame();
+        Assert.Equal(0, trader.Store.Single(i => i.id == "item_bow").quantity);
+    }
+
+    [Fact]
+    public void SlotStatesAndPrices()
+    {
+        Item item = new Item { slotState = (int)SlotStates.Active };
+        Assert.Equal((int)SlotStates.Empty, item.GetSlotState((int)InventoryPanels.Trading));
+        Assert.Equal((int)SlotStates.Active, item.GetSlotState((int)InventoryPanels.Inventory));
+        item.slotState = (int)SlotStates.Lock;
+        Assert.Equal((int)SlotStates.Empty, item.GetSlotState((int)InventoryPanels.Inventory));
+        Assert.Equal((int)SlotStates.Lock, item.GetSlotState((int)InventoryPanels.Crafting));
+
+        NewGame();
+        GameManager.AddItemToInventory("item_bow", 1);
+        GameManager.AddItemToInventory("item_cloth", 1);
+        OnScene("Inventory", FillInventory);
+        GameManager.tutorialTrading = false;
+        GameManager.OpenTrader("trader_junkyard");
+        Host.Frame();
+        Inv.ChangeView(4);
+        Inv.RefreshInventory();
+        // Buy prices: item value x multiplierBuy (0.5), at least 1.
+        Assert.Equal(4, GameManager.items.Single(i => i.id == "item_bow").itemBuyValue);
+        Assert.Equal(1, GameManager.items.Single(i => i.id == "item_cloth").itemBuyValue);
+    }
 }
