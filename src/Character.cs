@@ -26,9 +26,9 @@ public class Character
 
         //Default
         this.actualLevel = 1;
+        this.defaultWeapon = 1;
 
-        // Builds the player from the current creation screen; a default weapon is set only by the
-        // parameterless constructor.
+        // Builds the player from the current creation screen.
         if (createPlayer)
         {
             //Only for Create Character

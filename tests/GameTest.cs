@@ -485,6 +485,128 @@ public abstract class GameTest : IDisposable
         hs.buttons = Make("Buttons");
     }
 
+    private static GameObject TextChild(string name, params System.Type[] components)
+    {
+        GameObject go = Make(name);
+        foreach (System.Type t in components) go.AddComponent(t);
+        MakeText("Value", go);
+        return go;
+    }
+
+    /// <summary>The Fights scene: FightsManager with its panels, bars, cards, prefabs and the particle manager.</summary>
+    protected static void FillFights()
+    {
+        Make("FightCanvas");
+        FightsManager fm = Make("FightsManager").AddComponent<FightsManager>();
+        fm.localCamera = Make("FightCamera");
+        fm.bulletButton = TextChild("Bullets", typeof(Button));
+        fm.explosiveGrenade = TextChild("Explosive", typeof(Button));
+        fm.incendiaryGrenade = TextChild("Incendiary", typeof(Button));
+        fm.smokeGrenade = TextChild("Smoke", typeof(Button));
+        fm.cardName = MakeText("CardName");
+        fm.cardDescription = MakeText("CardDescription");
+        fm.cardImage = Make("CardImage");
+        fm.cardImage.AddComponent<RawImage>();
+        fm.playCardActivate = fm.activateButton = Make("Activate");
+        fm.playCardActivate.AddComponent<Button>();
+        fm.cardDamages = MakeText("Damages");
+        fm.cardAlliesMorale = MakeText("AlliesMorale");
+        fm.cardEnemiesMorale = MakeText("EnemiesMorale");
+        fm.cardBullets = MakeText("CardBullets");
+        fm.cardNoBullets = MakeText("CardNoBullets");
+        fm.cardEffect1 = TextChild("Effect1", typeof(RawImage));
+        fm.cardEffect2 = TextChild("Effect2", typeof(RawImage));
+        fm.alliedRanged = Make("AlliedRanged");
+        fm.alliedMelee = Make("AlliedMelee");
+        fm.enemyMelee = Make("EnemyMelee");
+        fm.enemyRanged = Make("EnemyRanged");
+        fm.playerAvatar = Make("PlayerAvatar");
+        fm.playerAvatar.AddComponent<RawImage>();
+        fm.enemyAvatar = Make("EnemyAvatar");
+        fm.enemyAvatar.AddComponent<RawImage>();
+        fm.startingCharactersPanel = Make("StartPanel");
+        fm.startingCharactersPanel.AddComponent<CanvasGroup>();
+        fm.startingCharactersPanel.AddComponent<CanvasGroupManager>();
+        fm.startingCharactersArea = Make("StartArea");
+        fm.availableActionsArea = Make("Available");
+        fm.selectedActionsArea = Make("Selected");
+        fm.fightingPanel = Make("FightingPanel");
+        fm.fightingPanel.AddComponent<CanvasGroup>();
+        fm.fightingPanel.AddComponent<CanvasGroupManager>();
+        fm.silouhettePrefab = Prefab("Silhouette", typeof(RawImage), typeof(SilhouettePrefabController));
+        GameObject selector = Make("WeaponSelector");
+        selector.AddComponent<CharacterWeaponSelectorController>();
+        selector.AddComponent<ToggleGroup>();
+        Make("Avatar", selector).AddComponent<RawImage>();
+        foreach (string slot in new[] { "FirstSlot", "SecondSlot" })
+        {
+            GameObject toggle = Make(slot, selector);
+            toggle.AddComponent<Toggle>();
+            toggle.AddComponent<ItemController>();
+            Make("Background", toggle).AddComponent<RawImage>();
+        }
+        fm.weaponSelectorPrefab = Host.Asset(selector);
+        fm.actionPrefab = Prefab("Card", typeof(RawImage), typeof(ActionController), typeof(Button), typeof(Animator));
+        fm.effectPrefab = Prefab("Effect", typeof(RawImage), typeof(EffectController));
+        fm.sliderAlliesHP = Make("AlliesHP");
+        fm.sliderAlliesMorale = Make("AlliesMorale");
+        fm.sliderEnemiesHP = Make("EnemiesHP");
+        fm.sliderEnemiesMorale = Make("EnemiesMorale");
+        foreach (GameObject slider in new[] { fm.sliderAlliesHP, fm.sliderAlliesMorale, fm.sliderEnemiesHP, fm.sliderEnemiesMorale })
+        {
+            slider.AddComponent<Slider>();
+            slider.AddComponent<Animator>();
+        }
+        fm.alliesEffectsContainer = Make("AlliesEffects");
+        fm.enemiesEffectsContainer = Make("EnemiesEffects");
+        fm.statAlliesHP = MakeText("StatAlliesHP");
+        fm.statAlliesMorale = MakeText("StatAlliesMorale");
+        fm.statEnemiesHP = MakeText("StatEnemiesHP");
+        fm.statEnemiesMorale = MakeText("StatEnemiesMorale");
+        fm.statAlliesInflictedDmg = MakeText("StatAlliesInflicted");
+        fm.statAlliesSufferedDmg = MakeText("StatAlliesSuffered");
+        fm.statEnemiesInflictedDmg = MakeText("StatEnemiesInflicted");
+        fm.statEnemiesSufferedDmg = MakeText("StatEnemiesSuffered");
+        fm.iconAlliesInflictedDmg = Make("IconAlliesInflicted");
+        fm.iconAlliesSufferedDmg = Make("IconAlliesSuffered");
+        fm.iconEnemiesInflictedDmg = Make("IconEnemiesInflicted");
+        fm.iconEnemiesSufferedDmg = Make("IconEnemiesSuffered");
+        foreach (GameObject icon in new[] { fm.iconAlliesInflictedDmg, fm.iconAlliesSufferedDmg, fm.iconEnemiesInflictedDmg, fm.iconEnemiesSufferedDmg }) icon.AddComponent<RawImage>();
+        fm.endTurnButton = Make("EndTurn");
+        fm.endTurnButton.AddComponent<Button>();
+        fm.labelPlayerTurn = Make("PlayerTurn");
+        fm.labelEnemyTurn = Make("EnemyTurn");
+        fm.labelMessage = Make("Message");
+        fm.tooltipPrefab = TooltipPrefab();
+        fm.tooltipParent = Make("FightTooltips");
+        fm.winPanel = Make("Win", null, false);
+        fm.winPanel.AddComponent<RawImage>().color = new Color(0f, 0f, 0f, 0f);
+        fm.losePanel = Make("Lose", null, false);
+        fm.losePanel.AddComponent<RawImage>().color = new Color(0f, 0f, 0f, 0f);
+
+        ParticleCombatDamageEffect pm = Make("Particles").AddComponent<ParticleCombatDamageEffect>();
+        pm.playerTurn = true;
+        pm.fightmanager = fm;
+        pm.enemyArea = Make("EnemyArea").transform;
+        pm.allyArea = Make("AllyArea").transform;
+        pm.sfxSpeaker = Make("ParticleSfx").AddComponent<AudioSource>();
+        pm.suoni = new AudioClip[6];
+        GameObject particle = Prefab("Particle");
+        foreach (var f in typeof(ParticleCombatDamageEffect).GetFields().Where(f => f.FieldType == typeof(GameObject))) f.SetValue(pm, particle);
+        pm.scream = Make("Scream");
+        GameObject screamParticle = Make("ScreamParticle", pm.scream);
+        screamParticle.AddComponent<ParticleSystem>();
+        screamParticle.AddComponent<DestroyParticle>();
+        Host.Asset(pm.scream);
+        fm.particleManager = pm.gameObject;
+
+        GameObject popUp = Make("PopUpTextParent");
+        FloatingText floating = popUp.AddComponent<FloatingText>();
+        floating.anim = Make("PopUpText", popUp).AddComponent<Animator>();
+        floating.anim.gameObject.AddComponent<Text>();
+        Host.Register("PopUps/Prefab/PopUpTextParent", Host.Asset(popUp));
+    }
+
     /// <summary>Random numbers that the game's rolls take in turn (each kept within the roll's range), then random ones.</summary>
     protected static void SetRolls(params int[] values)
     {

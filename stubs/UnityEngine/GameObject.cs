@@ -69,10 +69,18 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 
+        /// <summary>The object itself is always searched; its children only when active, unless includeInactive.</summary>
         public T GetComponentInChildren<T>(bool includeInactive)
         {
-            T[] all = GetComponentsInChildren<T>(includeInactive);
-            return all.Length > 0 ? all[0] : default(T);
+            T found = GetComponent<T>();
+            if (found != null) return found;
+            foreach (Transform child in transform.children.ToList())
+            {
+                if (child.gameObject.destroyed || (!includeInactive && !child.gameObject.activeSelf)) continue;
+                found = child.gameObject.GetComponentInChildren<T>(includeInactive);
+                if (found != null) return found;
+            }
+            return default(T);
         }
 
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
