@@ -1037,7 +1037,10 @@ public static class GameManager
             slotsName[slot - 1] = string.Empty;
             slotsDate[slot - 1] = string.Empty;
             SaveProfile();
-            loadSaveManager.ShowSave();
+            if (saving)
+                loadSaveManager.ShowSave();
+            else
+                loadSaveManager.ShowLoad();
         }
     }
 

@@ -195,7 +195,10 @@ public abstract class GameTest : IDisposable
         GameObject camera = Make("Main Camera");
         camera.tag = "MainCamera";
         camera.AddComponent<Camera>();
-        camera.AddComponent<CameraController>();
+        CameraController pan = camera.AddComponent<CameraController>();
+        pan.panSpeed = 10f;
+        pan.leftBorder = pan.bottomBorder = -10f;
+        pan.rightBorder = pan.topBorder = 10f;
         MapManager map = Make("MapManager").AddComponent<MapManager>();
         map.sfxSpeaker = Make("MapSfx").AddComponent<AudioSource>();
         map.musicSpeaker = Make("MapMusic").AddComponent<AudioSource>();
@@ -605,6 +608,49 @@ public abstract class GameTest : IDisposable
         floating.anim = Make("PopUpText", popUp).AddComponent<Animator>();
         floating.anim.gameObject.AddComponent<Text>();
         Host.Register("PopUps/Prefab/PopUpTextParent", Host.Asset(popUp));
+    }
+
+    /// <summary>The LoadSave scene: LoadSaveManager and its seven slot rows, the first the autosave.</summary>
+    protected static void FillLoadSave()
+    {
+        LoadSaveManager lsm = Make("LoadSaveManager").AddComponent<LoadSaveManager>();
+        lsm.localCamera = Make("LoadSaveCamera");
+        lsm.iceBackground = Make("Ice", null, false);
+        lsm.panelTitle = MakeText("Title");
+        GameObject[] rows = new GameObject[7];
+        for (int i = 0; i < 7; i++)
+        {
+            rows[i] = Make("Slot" + (i + 1));
+            SaveSlotController ssc = rows[i].AddComponent<SaveSlotController>();
+            ssc.slotNumber = i + 1;
+            ssc.autosaveSlot = i == 0;
+            ssc.buttonLoadSave = WithText("LoadSaveButton");
+            ssc.buttonDelete = Make("DeleteButton");
+            ssc.labelName = MakeText("Name");
+            ssc.labelDate = MakeText("Date");
+        }
+        lsm.slot1 = rows[0]; lsm.slot2 = rows[1]; lsm.slot3 = rows[2]; lsm.slot4 = rows[3];
+        lsm.slot5 = rows[4]; lsm.slot6 = rows[5]; lsm.slot7 = rows[6];
+    }
+
+    /// <summary>The GameOver scene: GameOverManager with its background and tooltip.</summary>
+    protected static void FillGameOver()
+    {
+        GameOverManager gom = Make("GameOverManager").AddComponent<GameOverManager>();
+        gom.gameOverBackground = Make("GameOverBackground");
+        gom.gameOverBackground.AddComponent<RawImage>();
+        gom.tooltipPrefab = TooltipPrefab();
+        gom.tooltipParent = Make("GameOverTooltips");
+    }
+
+    /// <summary>Opens a dialogue from the map and plays its script, ending the conversation unless told not to.</summary>
+    protected static void Talk(string name, System.Action script, bool end = true)
+    {
+        DialogueManager.AddConversation("EN/" + name);
+        GameManager.StartDialogue(name, 0);
+        if (end) { PlayConversation(script); return; }
+        Host.Frame();
+        script();
     }
 
     /// <summary>Random numbers that the game's rolls take in turn (each kept within the roll's range), then random ones.</summary>
