@@ -99,9 +99,8 @@ public class FightsTests : GameTest
     {
         foreach (var (enemyId, after) in new[] { ("enemy_wolves", "Dialogue"), ("enemy_raiders", "GameOver") })
         {
-            Host.Reset();
+            ResetHost();
             DialogueManager.ResetDatabase();
-            OnScene("MessageBox", FillMessageBox);
             DialogueManager.AddConversation("EN/Events/Wolves Won");
             OpenFight(enemyId, 1f);
             Fight.StartFight();

@@ -19,15 +19,25 @@ public abstract class GameTest : IDisposable
     protected GameTest()
     {
         Host.Reset();
+        filling.Clear();
         DialogueManager.ResetDatabase();
         Directory.CreateDirectory(dataPath);
         Host.PersistentDataPath = dataPath;
         GameManager.inGame = false;
         GameManager.theEnd = false;
+        GameManager.startMapLoadGame = false;
         GameManager.actualScene = null;
         SteamManagerStatic.ShutDown();
         OnScene("MessageBox", FillMessageBox);
         SetRolls();
+    }
+
+    /// <summary>A fresh engine in the middle of a test: scenes, handlers and registrations go.</summary>
+    protected static void ResetHost()
+    {
+        Host.Reset();
+        filling.Clear();
+        OnScene("MessageBox", FillMessageBox);
     }
 
     public void Dispose()
@@ -37,8 +47,12 @@ public abstract class GameTest : IDisposable
     }
 
     /// <summary>Runs the handler each time the named scene loads, with the scene being filled.</summary>
+    private static readonly System.Collections.Generic.List<System.Action> filling = new System.Collections.Generic.List<System.Action>();
+
     protected static void OnScene(string name, System.Action fill)
     {
+        if (filling.Contains(fill)) return;
+        filling.Add(fill);
         SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == name) fill(); };
     }
 

@@ -486,8 +486,8 @@ public class MapTests : GameTest
         OnScene("MainMenu", FillMainMenu);
         GameManager.ResolveMessageBox(1);
         Assert.False(GameManager.inGame);
-        Assert.Equal(new[] { "MainMenu" }, Host.LoadedScenes);
         Host.Frame();
+        Assert.Equal(new[] { "MainMenu" }, Host.LoadedScenes);
         Assert.Equal("MainMenu", GameManager.actualScene);
     }
 }

@@ -83,7 +83,7 @@ public class OptionsTests : GameTest
         Assert.True(menu.mainButtons.activeSelf);
 
         // The next start reads them back.
-        Host.Reset();
+        ResetHost();
         GameManager.volume = 1f;
         GameManager.musicOff = false;
         GameManager.SetLanguage(0);
@@ -160,7 +160,7 @@ public class OptionsTests : GameTest
         GameManager.useSteam = false;
 
         // Reaching the menu after the ending opens the credits once.
-        Host.Reset();
+        ResetHost();
         GameManager.theEnd = true;
         StartMenu();
         Assert.True(GameManager.mainMenuManager.openedCredits);
@@ -178,6 +178,7 @@ public class OptionsTests : GameTest
             Make("Animator").AddComponent<FadingStart>();
         });
         SceneManager.LoadScene("MainMenu");
+        Host.Frame();
         SplashScreenFade fade = Object.FindObjectOfType<SplashScreenFade>();
         CanvasGroup group = fade.GetComponent<CanvasGroup>();
         FadingStart fading = Object.FindObjectOfType<FadingStart>();

@@ -83,8 +83,8 @@ public class SaveTests : GameTest
         OpenLoadSave(false);
         Row(3).OnClick();
         GameManager.ResolveMessageBox(1);
-        Assert.Equal(new[] { "MainGame" }, Host.LoadedScenes);
         Host.Frame();
+        Assert.Equal(new[] { "MainGame" }, Host.LoadedScenes);
         Assert.Equal(3, GameManager.GetItemQuantity("item_scrap"));
         Assert.Equal("supplies_1", GameManager.quests.Single(q => q.id == "quest_supplies").currentPhaseId);
         Assert.Equal(3, GameManager.casualEvents.Single().stepNumber);
@@ -163,9 +163,9 @@ public class SaveTests : GameTest
 
         // The last save (slot 1 when none was made) loads.
         GameManager.gameOverManager.OpenLastSave();
-        Assert.Equal(new[] { "MainGame" }, Host.LoadedScenes);
         Assert.Equal(1, GameManager.startMapLoadSlot);
         Host.Frame();
+        Assert.Equal(new[] { "MainGame" }, Host.LoadedScenes);
         Assert.Equal(GameManager.startNode, GameManager.mapManager.actualNode.id);
 
         Talk("Events/Last Breath", () => Lua.Call("GameOver"), false);
@@ -176,6 +176,7 @@ public class SaveTests : GameTest
         Host.Frame();
         Assert.True(GameManager.loadSaveManager.slot1.activeSelf);
         GameManager.gameOverManager.GoToMainMenu();
+        Host.Frame();
         Assert.Equal(new[] { "MainMenu" }, Host.LoadedScenes);
     }
 }

@@ -44,7 +44,7 @@ public class StartTests : GameTest
         GameManager.slots[1] = false;
         GameManager.slotsName[1] = string.Empty;
 
-        Host.Reset();
+        ResetHost();
         StartMenu();
 
         Assert.True(GameManager.slots[1]);

@@ -322,6 +322,7 @@ namespace UnityEngine
     public class AsyncOperation
     {
         internal string sceneName;
+        internal SceneManagement.LoadSceneMode mode;
         private bool allow = true;
         internal bool isDone;
 
@@ -339,7 +340,7 @@ namespace UnityEngine
         {
             isDone = true;
             Engine.pendingLoads.Remove(this);
-            Engine.Load(sceneName, SceneManagement.LoadSceneMode.Additive);
+            Engine.Load(sceneName, mode);
         }
     }
 

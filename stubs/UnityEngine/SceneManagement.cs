@@ -37,11 +37,20 @@ namespace UnityEngine.SceneManagement
 
         public static void LoadScene(int sceneBuildIndex) { LoadScene(Engine.buildScenes[sceneBuildIndex], LoadSceneMode.Single); }
 
-        public static void LoadScene(string sceneName, LoadSceneMode mode) { Engine.Load(sceneName, mode); }
+        /// <summary>
+        /// A single load replaces the scenes at the start of the next frame, as in the engine, so
+        /// the rest of the calling code still runs in the old scenes. An additive load completes at
+        /// once, so that SetActiveScene right after it finds the scene.
+        /// </summary>
+        public static void LoadScene(string sceneName, LoadSceneMode mode)
+        {
+            if (mode == LoadSceneMode.Single) LoadSceneAsync(sceneName, mode);
+            else Engine.Load(sceneName, mode);
+        }
 
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
-            AsyncOperation op = new AsyncOperation { sceneName = sceneName };
+            AsyncOperation op = new AsyncOperation { sceneName = sceneName, mode = mode };
             Engine.pendingLoads.Add(op);
             return op;
         }
