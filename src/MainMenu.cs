@@ -19,10 +19,10 @@ public class MainMenu : MonoBehaviour
 		// Sets the behaviours for buttons, so we don't have to do it in the editor.
 
 		start.onClick.AddListener(() => {
-			_GameManager.gm.StartGame();
+			GameManager.mainMenuManager.OpenDifficulty();
 		});
 		quit.onClick.AddListener(() => {
-			_GameManager.gm.QuitGame();
+			GameManager.mainMenuManager.QuitApplication();
 		});
 	}
 

@@ -119,7 +119,6 @@ public class DialogueTests : GameTest
         Character player = GameManager.characters.Single(c => c.isPlayer);
         Character demetra = GameManager.characters.Single(c => c.id == "Demetra");
         int food = GameManager.GetItemQuantity("item_food"), points = player.totalAvailablePoints;
-        object result = null;
         DialogueManager.AddConversation("EN/Events/Next");
 
         Talk("Events/Everything", () =>

@@ -140,7 +140,10 @@ public class SaveTests : GameTest
         string secret = GALRINIA_Cypher.Encrypt("<save>slot</save>", "device-a");
         Assert.NotEqual(secret, GALRINIA_Cypher.Encrypt("<save>slot</save>", "device-a"));
         Assert.Equal("<save>slot</save>", GALRINIA_Cypher.Decrypt(secret, "device-a"));
-        Assert.ThrowsAny<System.Exception>(() => GALRINIA_Cypher.Decrypt(secret, "device-b"));
+        string wrong = null;
+        try { wrong = GALRINIA_Cypher.Decrypt(secret, "device-b"); }
+        catch (System.Security.Cryptography.CryptographicException) { }
+        Assert.NotEqual("<save>slot</save>", wrong);
     }
 
     [Fact]

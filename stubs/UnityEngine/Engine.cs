@@ -35,7 +35,8 @@ namespace UnityEngine
         internal static readonly List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
         internal static readonly List<AsyncOperation> pendingLoads = new List<AsyncOperation>();
         internal static readonly Dictionary<string, Object> resources = new Dictionary<string, Object>();
-        internal static List<string> buildScenes = new List<string> { "MainMenu", "Options", "LoadSave", "CharacterCreation", "CutScene", "MainGame", "Dialogue", "Inventory", "Fights", "MessageBox", "HuntingScavenging", "SettlementsPanels", "Diary", "GameOver" };
+        internal static readonly string[] gameScenes = { "MainMenu", "Options", "LoadSave", "CharacterCreation", "CutScene", "MainGame", "Dialogue", "Inventory", "Fights", "MessageBox", "HuntingScavenging", "SettlementsPanels", "Diary", "GameOver" };
+        internal static readonly List<string> buildScenes = new List<string>(gameScenes);
         internal static int frameCount;
         private static readonly Dictionary<string, MethodInfo> messageCache = new Dictionary<string, MethodInfo>();
 
@@ -220,6 +221,12 @@ namespace UnityEngine
                     Send(b, inv.method);
                 }
             }
+            foreach (Tweening tween in tweens.ToList())
+            {
+                float t = tween.duration <= 0f ? 1f : Mathf.Min((Time.time - tween.start) / tween.duration, 1f);
+                tween.apply(t);
+                if (t >= 1f) tweens.Remove(tween);
+            }
             foreach (MonoBehaviour b in live) if (b.started && Runs(b)) Send(b, "LateUpdate");
 
             foreach (KeyValuePair<Object, float> entry in destroyQueue.ToList())
@@ -262,6 +269,21 @@ namespace UnityEngine
             c.resumeAt = wait != null ? Time.time + wait.seconds : 0f;
             if (yielded is Coroutine) c.waitingFor = (Coroutine)yielded;
             else if (yielded is IEnumerator) c.waitingFor = c.owner.StartCoroutine((IEnumerator)yielded);
+        }
+
+        // Tweens: each sets its value for the progress 0..1 once a frame until done.
+        private class Tweening
+        {
+            internal float start;
+            internal float duration;
+            internal Action<float> apply;
+        }
+
+        private static readonly List<Tweening> tweens = new List<Tweening>();
+
+        internal static void Tween(float duration, Action<float> apply)
+        {
+            tweens.Add(new Tweening { start = Time.time, duration = duration, apply = apply });
         }
 
         // Instantiate -------------------------------------------------------------------------

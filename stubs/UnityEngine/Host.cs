@@ -89,6 +89,8 @@ namespace StandIn
             Engine.destroyQueue.Clear();
             Engine.pendingLoads.Clear();
             Engine.resources.Clear();
+            Engine.buildScenes.Clear();
+            Engine.buildScenes.AddRange(Engine.gameScenes);
             SceneManager.ClearSceneLoaded();
             Input.EndFrame();
             Input.keysHeld.Clear();
