@@ -457,7 +457,7 @@ public class MapTests : GameTest
         DiaryManager dm = GameManager.diaryManager;
         QuestController[] quests = dm.questPanel.GetComponentsInChildren<QuestController>();
         Assert.Equal(new[] { "quest_supplies", "quest_eden" }, quests.Select(q => q.quest.id));
-        Assert.Equal(GameManager.GetLocalizedString("string_quest_supplies_1"), quests[0].GetComponentsInChildren<Text>().Single(t => t.name == "QuestPhase").text);
+        Assert.Equal(GameManager.GetLocalizedString("string_quest_supplies_1"), quests[0].gameObject.GetComponentsInChildren<Text>().Single(t => t.name == "QuestPhase").text);
         quests[0].ClickOnQuest();
         Assert.Equal(0.5f, quests[0].GetComponentInChildren<RawImage>().color.a);
         Assert.Equal(GameManager.GetLocalizedString("string_quest_supplies_1_desc"), dm.questTooltip.GetComponent<Text>().text);

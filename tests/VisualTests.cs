@@ -148,7 +148,7 @@ public class VisualTests : GameTest
         cloud.AddComponent<FogMover>().fogSpeed = 60f;
         fog.cloudPrefab = Host.Asset(cloud);
         Host.Frames(130);
-        Assert.NotEmpty(fog.GetComponentsInChildren<FogMover>());
+        Assert.NotEmpty(fog.gameObject.GetComponentsInChildren<FogMover>());
         Host.Frames(60);
         Assert.True(fog.transform.childCount <= 2);
 

@@ -217,7 +217,7 @@ namespace UnityEngine
                 foreach (Invocation inv in b.invocations.ToList())
                 {
                     if (!Runs(b) || Time.time < inv.next) continue;
-                    if (inv.rate > 0f) inv.next += inv.rate; else b.invocations.Remove(inv);
+                    inv.next += inv.rate;
                     Send(b, inv.method);
                 }
             }

@@ -13,8 +13,6 @@ namespace UnityEngine
         private bool active = true;
         private readonly Transform ownTransform;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name)
         {
             this.name = name;

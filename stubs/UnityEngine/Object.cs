@@ -26,8 +26,6 @@ namespace UnityEngine
 
         public static bool operator !=(Object x, Object y) { return !(x == y); }
 
-        public static implicit operator bool(Object o) { return o != null; }
-
         public override bool Equals(object other)
         {
             if (other == null) return this == null;
@@ -107,7 +105,6 @@ namespace UnityEngine
             }
             return default(T);
         }
-        public T[] GetComponentsInChildren<T>() { return owner.GetComponentsInChildren<T>(); }
     }
 
     public class Behaviour : Component
@@ -152,14 +149,10 @@ namespace UnityEngine
             return c;
         }
 
-        public void Invoke(string methodName, float time) { invocations.Add(new Engine.Invocation { method = methodName, next = Time.time + time, rate = -1f }); }
-
         public void InvokeRepeating(string methodName, float time, float repeatRate)
         {
             invocations.Add(new Engine.Invocation { method = methodName, next = Time.time + time, rate = repeatRate });
         }
-
-        public void CancelInvoke() { invocations.Clear(); }
     }
 
     public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }

@@ -116,7 +116,7 @@ namespace UnityEngine.UI
     {
         public void SetAllTogglesOff(bool sendCallback = true)
         {
-            foreach (Toggle t in GetComponentsInChildren<Toggle>()) t.isOn = false;
+            foreach (Toggle t in gameObject.GetComponentsInChildren<Toggle>()) t.isOn = false;
         }
     }
 

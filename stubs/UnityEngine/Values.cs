@@ -26,7 +26,7 @@ namespace UnityEngine
         public Vector3(float x, float y) : this(x, y, 0f) { }
 
         public static Vector3 forward { get { return new Vector3(0f, 0f, 1f); } }
-        public float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
+        internal float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
 
         public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
         public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
@@ -91,8 +91,8 @@ namespace UnityEngine
 
     public struct Rect
     {
-        public float x;
-        public float y;
+        private float x;
+        private float y;
 
         public Rect(float x, float y, float width, float height) : this()
         {
