@@ -79,7 +79,12 @@ public abstract class GameTest : IDisposable
         tc.firstRowContainer = Make("FirstRow", prefab);
         tc.tooltipTitle = MakeText("Title", tc.firstRowContainer);
         tc.tooltipText = MakeText("Text", prefab);
-        tc.actionsContainer = Make("Actions", prefab);
+        tc.actionsContainer = Make("Actions", prefab, false);
+        tc.legendContainer = Make("Legend", prefab, false);
+        tc.textCost = MakeText("Cost", tc.legendContainer);
+        tc.iconHealth = Make("HealthIcon", tc.legendContainer);
+        tc.textHealth = MakeText("Health", tc.legendContainer);
+        tc.itemNeededContainer = Make("Needed", prefab, false);
         tc.actionPrefab = Host.Asset(Make("ActionIcon"));
         tc.actionPrefab.AddComponent<RawImage>();
         tc.itemPrefab = Host.Asset(Make("ItemIcon"));

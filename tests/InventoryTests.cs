@@ -234,7 +234,8 @@ public class InventoryTests : GameTest
         Assert.Equal(2, Inv.loot.Single(i => i.id == "item_cloth").quantity);
         Assert.All(Inv.lootObjects.Select(o => o.GetComponent<InventorySlotController>()), s => Assert.Equal((int)SlotStates.Lock, s.slotState));
 
-        Inv.CloseScene(false);
+        Inv.CloseScene(true);
+        GameManager.ResolveMessageBox(1);
         Assert.Equal("MainGame", SceneManager.GetActiveScene().name);
         Assert.Null(GameManager.mapManager.actualPlace);
     }
