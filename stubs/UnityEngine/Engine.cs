@@ -423,5 +423,5 @@ namespace UnityEngine
         }
     }
 
-    public sealed class SerializeField : Attribute { }
+    internal sealed class SerializeField : Attribute { }
 }
