@@ -84,7 +84,7 @@ public class CharacterCreationManager : MonoBehaviour {
         }
 
         var pointsTextComponent = pointsText.GetComponent<Text>();
-        pointsTextComponent.text = string.Format("Points available: {0}", availablePoints);
+        pointsTextComponent.text = string.Format(GameManager.GetLocalizedString("string_skillAvailablePoints"), availablePoints);
 
         CreateSkillBars();
     }

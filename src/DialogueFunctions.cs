@@ -177,7 +177,7 @@ public class DialogueFunctions : MonoBehaviour
 				{
 					if(place.dangerMode == 3 || (place.dangerMode == 1 || place.dangerMode == 2) && place.probDanger <= place.thresholdDanger)
 					{
-						int indexEvent = Utilities.rnd.Next(0, numEvents-1);
+						int indexEvent = Utilities.rnd.Next(0, numEvents);
 						// Queues the event as type 1 and sets changeConversation, so the wrap-up
 						// below is skipped this frame.
 						this.OpenDialogueInternal(GameManager.mapManager.actualPlace.DangerEvents[indexEvent], 1);
@@ -333,7 +333,7 @@ public class DialogueFunctions : MonoBehaviour
 	{
 		MapPlace place = GameManager.mapManager.actualPlace;
 		place.unlockLootPackagesChance = true;
-		int indexRndList = Utilities.rnd.Next(0, place.lootPackagesChance.Count-1);
+		int indexRndList = Utilities.rnd.Next(0, place.lootPackagesChance.Count);
 		place.chanceLoot.AddRange(GameManager.UnfoldLoot(place.lootPackagesChance[indexRndList], true));
 		List<object> list = new List<object>();
 
@@ -659,13 +659,13 @@ public class DialogueFunctions : MonoBehaviour
 			dialogueImageGO.GetComponent<RawImage>().SetNativeSize();
 		}
 
-		// The border follows the loaded texture width: over 800 gets big, 551 to 799 gets medium,
+		// The border follows the loaded texture width: 800 and over gets big, 550 to 799 gets medium,
 		// and under 550 gets small.
-		if(dialogueImageGO.GetComponent<RawImage>().texture != null && dialogueImageGO.GetComponent<RawImage>().texture.width > 800)
+		if(dialogueImageGO.GetComponent<RawImage>().texture != null && dialogueImageGO.GetComponent<RawImage>().texture.width >= 800)
 		{
 			dialogueImageBorder.GetComponent<RawImage>().texture = this.bigBorder;
 		}
-		else if(dialogueImageGO.GetComponent<RawImage>().texture != null && dialogueImageGO.GetComponent<RawImage>().texture.width < 800 && dialogueImageGO.GetComponent<RawImage>().texture.width > 550)
+		else if(dialogueImageGO.GetComponent<RawImage>().texture != null && dialogueImageGO.GetComponent<RawImage>().texture.width < 800 && dialogueImageGO.GetComponent<RawImage>().texture.width >= 550)
 		{
 			dialogueImageBorder.GetComponent<RawImage>().texture = this.mediumBorder;
 		}
@@ -711,7 +711,7 @@ public class DialogueFunctions : MonoBehaviour
 
 	public void ReturnToActivity(string activity)
 	{
-
+		this.returnToActivity = activity;
 	}
 
 	public void StartFight(string fightInfo, string fightID)

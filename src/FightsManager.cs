@@ -818,9 +818,7 @@ public class FightsManager : MonoBehaviour {
                             inFightIA = true;
                             return;
                         }
-                        // Next's upper bound is exclusive, so the last candidate is never chosen
-                        // when there are two or more.
-                        var rndEq = Utilities.rnd.Next(0, reseekingDeck.Count - 1);
+                        var rndEq = Utilities.rnd.Next(0, reseekingDeck.Count);
                         var eq = reseekingDeck[rndEq];
                         seekingActions = new List<string>(eq.Actions);
                         firstPhaseComplete = true;
@@ -842,7 +840,7 @@ public class FightsManager : MonoBehaviour {
                         reseekingDeck.Add(card);
                         //Se il numero è inferiore ai parametri inseriti va come seek, altrimenti va alla fine come reseek
                         var rndPow = Utilities.rnd.Next(1, 100);
-                        if(rndPow > enemy.iaPowerfulProbability)
+                        if(rndPow <= enemy.iaPowerfulProbability)
                         {
                             seekingActions = new List<string>(card.Actions);
                             firstPhaseComplete = true;
@@ -951,7 +949,7 @@ public class FightsManager : MonoBehaviour {
         for (int i = 1; i <= 12; i++)
         {
             //Rimuovi la carta dal mazzo
-            var index = Utilities.rnd.Next(0, deck.Count - 1);
+            var index = Utilities.rnd.Next(0, deck.Count);
             var randAction = deck[index];
             deck.RemoveAt(index);
 
@@ -1425,9 +1423,7 @@ public class FightsManager : MonoBehaviour {
                                 break;
                             }
 
-                            // Random.Next's upper bound is exclusive, so with count - 1 the last
-                            // living member is never picked unless only one remains.
-                            var rndChar = Utilities.rnd.Next(0, GameManager.characters.Where(x => x.isPresent && x.actualHp > 0).Count() - 1);
+                            var rndChar = Utilities.rnd.Next(0, GameManager.characters.Where(x => x.isPresent && x.actualHp > 0).Count());
                             var chrTgt = GameManager.characters.Where(x => x.isPresent && x.actualHp > 0).ToArray()[rndChar];
 
                             if (roundDmg > chrTgt.actualHp)

@@ -577,7 +577,7 @@ public static class GameManager
             {
                 for (int i = 0; i < randomItemsQty; i++)
                 {
-                    int itemId = Utilities.rnd.Next(0, dummyCount - 1);
+                    int itemId = Utilities.rnd.Next(0, dummyCount);
                     Item generated2 = generatedList.Where(x => x.id == dummy[itemId].id).FirstOrDefault();
 
                     if (generated2 == null)
@@ -821,7 +821,7 @@ public static class GameManager
         }
         else if (actualMessageBox == "box_overwriteGame")
         {
-            actualScene = "MainGame";
+            actualScene = "LoadSave";
 
             if (buttonResponse == 1)
             {
@@ -830,7 +830,7 @@ public static class GameManager
             }
             else
             {
-                SceneManager.SetActiveScene(SceneManager.GetSceneByName("MainGame"));
+                SceneManager.SetActiveScene(SceneManager.GetSceneByName("LoadSave"));
                 SceneManager.UnloadSceneAsync("MessageBox");
             }
         }
@@ -967,6 +967,7 @@ public static class GameManager
         }
         else
         {
+            lastSaveSlot = slot;
             PlayerGameSaving pgs = new PlayerGameSaving();
             PlayerGameSaving.SaveToFile(pgs, slot);
 
@@ -975,7 +976,6 @@ public static class GameManager
             // always get the fixed name "Autosave".
             slotsName[slot - 1] = autoSave ? "Autosave" : string.Format("Save {0}", (slot - 1));
             slotsDate[slot - 1] = System.DateTime.Now.ToString("yyyyMMdd HHmmss");
-            lastSaveSlot = slot;
             // The profile holds the slot flags, names and dates. It is rewritten after every save
             // so that LoadProfile sees the new slot on the next start.
             SaveProfile();
@@ -1008,6 +1008,7 @@ public static class GameManager
             // should restore startMapLoadSlot instead of starting fresh.
             startMapLoadGame = true;
             startMapLoadSlot = slot;
+            gameOver = false;
             // StartGame reloads every XML list and resets tutorial and icon flags, so the saved
             // state has to be applied after this reset and not before it.
             GameManager.StartGame(false);             

@@ -216,7 +216,7 @@ public class InventoryManager : MonoBehaviour
 			endEventTitle.GetComponent<Text>().text = GameManager.GetLocalizedString("string_inventoryEndHuntTitle");
 
 			MapPlace mp = GameManager.mapManager.actualPlace;
-			int randomize = Utilities.rnd.Next(0, mp.lootPackages.Count - 1);
+			int randomize = Utilities.rnd.Next(0, mp.lootPackages.Count);
 			loot = GameManager.UnfoldLoot(mp.lootPackages[randomize], false);
 
 			// Bottino da probabilità aggiuntive
@@ -235,7 +235,7 @@ public class InventoryManager : MonoBehaviour
 			if (mp.flavor != null && mp.flavor.flavorStrings.Count > 0)
 			{
 				int numSentences = mp.flavor.flavorStrings.Count;
-				int randm = Utilities.rnd.Next(0, numSentences - 1);
+				int randm = Utilities.rnd.Next(0, numSentences);
 				endEventMessage.GetComponentInChildren<Text>().text = GameManager.GetLocalizedString(mp.flavor.flavorStrings[randm]);
 			}
 			endHuntingPanelButton.GetComponent<Toggle>().isOn = true;
@@ -258,7 +258,7 @@ public class InventoryManager : MonoBehaviour
 
 			MapPlace mp = GameManager.mapManager.actualPlace;
 			int numPackages = mp.lootPackages.Count;
-			int randomize = Utilities.rnd.Next(0, numPackages - 1);
+			int randomize = Utilities.rnd.Next(0, numPackages);
 
 			// Bottino normale
 			loot = GameManager.UnfoldLoot(mp.lootPackages[randomize], false);
@@ -277,7 +277,7 @@ public class InventoryManager : MonoBehaviour
 			if (mp.flavor != null && mp.flavor.flavorStrings.Count > 0)
 			{
 				int numSentences = mp.flavor.flavorStrings.Count;
-				int randm = Utilities.rnd.Next(0, numSentences - 1);
+				int randm = Utilities.rnd.Next(0, numSentences);
 				endEventMessage.GetComponentInChildren<Text>().text = GameManager.GetLocalizedString(mp.flavor.flavorStrings[randm]);
 			}
 			endScavengingPanelButton.GetComponent<Toggle>().isOn = true;
@@ -299,7 +299,7 @@ public class InventoryManager : MonoBehaviour
 
 			// Trova il nemico che ha perso
 			Enemy en = GameManager.enemies.Where(x => x.id == GameManager.actualFightId).FirstOrDefault();
-			int randomize = Utilities.rnd.Next(0, en.lootPackages.Count - 1);
+			int randomize = Utilities.rnd.Next(0, en.lootPackages.Count);
 
 			// Bottino normale
 			loot = GameManager.UnfoldLoot(en.lootPackages[randomize], false);
@@ -308,7 +308,7 @@ public class InventoryManager : MonoBehaviour
 			if (GameManager.actualFightIsFromEvent)
 			{
 				MapPlace mp = GameManager.mapManager.actualPlace;
-				randomize = Utilities.rnd.Next(0, mp.lootPackages.Count - 1);
+				randomize = Utilities.rnd.Next(0, mp.lootPackages.Count);
 				loot.AddRange(GameManager.UnfoldLoot(mp.lootPackages[randomize], false));
 
 				// Bottino da probabilità aggiuntive
@@ -323,7 +323,7 @@ public class InventoryManager : MonoBehaviour
 				if (mp.flavor != null && mp.flavor.flavorStrings.Count > 0)
 				{
 					int numSentences = mp.flavor.flavorStrings.Count;
-					int randm = Utilities.rnd.Next(0, numSentences - 1);
+					int randm = Utilities.rnd.Next(0, numSentences);
 					endEventMessage.GetComponentInChildren<Text>().text = GameManager.GetLocalizedString(mp.flavor.flavorStrings[randm]);
 				}
 			}
@@ -663,7 +663,7 @@ public class InventoryManager : MonoBehaviour
             CreateSlotsAndItems(endEventLootGrid, loot, lootObjects, GameManager.actualInventoryMode);
 
             // Abilita pulsante takeAll controllando se ci sono risorse nel loot
-            buttonTakeAll.GetComponent<Button>().interactable = loot.Where(i => i.category != "Resourceable").Sum(i => i.quantity) > 0 && actualOccupiedSlot <= inventorySlots || (loot.Where(i => i.category == "Resourceable").Sum(i => i.quantity) > 0);
+            buttonTakeAll.GetComponent<Button>().interactable = loot.Where(i => i.category != "Resourceable").Sum(i => i.quantity) > 0 && actualOccupiedSlot < inventorySlots || (loot.Where(i => i.category == "Resourceable").Sum(i => i.quantity) > 0);
         }
         else if (actualView == 4)
         {
@@ -763,9 +763,9 @@ public class InventoryManager : MonoBehaviour
         }
 		else if (actualView == (int)InventoryModes.Crafting && slot.inventoryPanel == (int)InventoryPanels.Inventory)
         {
-			if (Vector3.Distance(new Vector3(slotCrafting1.transform.position.x, slotCrafting1.transform.position.y, 0), new Vector3(clone.transform.position.x, clone.transform.position.y, 0)) < 1 || noDistance)
+			if (Vector3.Distance(new Vector3(slotCrafting1.transform.position.x, slotCrafting1.transform.position.y, 0), new Vector3(clone.transform.position.x, clone.transform.position.y, 0)) < 1 || noDistance && !slotCrafting1Full)
             {
-                // With noDistance, the first crafting slot is always chosen.
+                // With noDistance, the first crafting slot is chosen while it is empty.
                 slotCrafting1Full = DrawItemInSlot(clone, slotCrafting1);
                 ShowCraftingResult();
                 return true;
@@ -1259,8 +1259,8 @@ public class InventoryManager : MonoBehaviour
 
             // All three slots are emptied, so the button disables and the next craft must be set
             // up again.
-            DrawItemOutSlot(slotCrafting1, false);
-            DrawItemOutSlot(slotCrafting2, false);
+            slotCrafting1Full = DrawItemOutSlot(slotCrafting1, false);
+            slotCrafting2Full = DrawItemOutSlot(slotCrafting2, false);
             DrawItemOutSlot(slotCraftingResult, false);
 
             // Rimuovi la colorazione

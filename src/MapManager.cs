@@ -296,6 +296,13 @@ public class MapManager : MonoBehaviour {
 
 	public void CreatePlayer() {
 
+		// An earlier marker's node is released first, as leaving it would.
+		var oldPlayer = GameManager.characters.Where(x => x.isPlayer).FirstOrDefault();
+		var oldMover = (oldPlayer != null && oldPlayer.playerObj != null) ? oldPlayer.playerObj.GetComponent<Mover>() : null;
+		if (oldMover != null && oldMover.currentNode != null) {
+			oldMover.currentNode.GetComponent<NodeController>().currentNode = false;
+		}
+
 		actualNode = GameManager.mapNodes.Where(n => n.id == startNode).FirstOrDefault();
 
 		if (actualNode != null) {
@@ -364,11 +371,11 @@ public class MapManager : MonoBehaviour {
 					controller.placeDanger = p.danger;
 
 					// A place is marked as a quest target only when some quest's current phase
-					// targets this node and names a target place.
+					// targets this node and names this place.
 					if (node.nodeObj.GetComponent<NodeController>().questTarget) {
 						var quest = GameManager.quests.Where(x =>
 								x.currentPhase != null && x.currentPhase.phaseTarget == nodeId &&
-								!string.IsNullOrEmpty(x.currentPhase.phaseTargetPlace))
+								x.currentPhase.phaseTargetPlace == p.id)
 							.FirstOrDefault();
 						if (quest != null) {
 							controller.questTarget = true;

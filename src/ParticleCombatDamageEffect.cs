@@ -411,12 +411,12 @@ public class ParticleCombatDamageEffect : MonoBehaviour
         }
         else
         {
-            // On the enemy turn no damage number is shown, unlike the player branch.
             foreach (GameObject a in allies)
             {
                 rot.eulerAngles = new Vector3(0, -90, 0);
                 Instantiate(multiMelee, a.transform.position, rot);
             }
+            TakeDamage((int)damage, allyArea);
         }
     }
 

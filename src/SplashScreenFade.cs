@@ -7,18 +7,18 @@ public class SplashScreenFade : MonoBehaviour {
 
     public bool startfade;
     public int fadetime;
+    private bool fading;
 
     void Start() {}
     void Update()
     {
-        // Once startfade is set it stays true, so this branch starts a new Fade coroutine every
-        // following frame, and those run alongside each other.
         if (Input.GetMouseButton(0) && (!startfade))
         {
             startfade = true;
 		}
-		else if (startfade == true)
+		else if (startfade == true && !fading)
         {
+            fading = true;
             StartCoroutine(Fade(fadetime));
         }
 	}

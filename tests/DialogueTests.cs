@@ -65,6 +65,11 @@ public class DialogueTests : GameTest
         Assert.False(GameManager.actualFightIsFromEvent);
         SceneManager.UnloadSceneAsync("Fights");
         SceneManager.SetActiveScene(SceneManager.GetSceneByName("MainGame"));
+        GameManager.mapManager.actualPlace = GameManager.mapManager.actualNode.MapPlaces.Single(p => p.id == "place_ruins");
+        Talk("Events/Back to Work", () => Lua.Call("ReturnToActivity", "HuntingScavenging"));
+        Assert.Equal("Inventory", SceneManager.GetActiveScene().name);
+        Assert.Equal(2, GameManager.actualInventoryMode);
+        GameManager.inventoryManager.CloseScene(false);
         DialogueManager.AddConversation("EN/Ending");
         Talk("Events/Last Words", () => Lua.Call("TheEnd", "Ending"), false);
         Host.Frame();
@@ -109,8 +114,9 @@ public class DialogueTests : GameTest
     {
         NewGame();
         Host.Register("Textures/Dialogue/Backgrounds/Ruins", new Texture2D());
-        Texture2D face = new Texture2D { width = 600 };
+        Texture2D face = new Texture2D { width = 800 }, portrait = new Texture2D { width = 550 };
         Host.Register("Textures/Dialogue/Images/Face", face);
+        Host.Register("Textures/Dialogue/Images/Portrait", portrait);
         AudioClip theme = new AudioClip(), shot = new AudioClip();
         Host.Register("Audio/Soundtrack/Theme", theme);
         Host.Register("Audio/SFX/Shot", shot);
@@ -165,6 +171,8 @@ public class DialogueTests : GameTest
             Assert.NotNull(Df.dialogueBackground.GetComponent<RawImage>().texture);
             Lua.Call("LoadDialogueImage", "Face");
             Assert.Same(face, Df.dialogueImage.GetComponent<RawImage>().texture);
+            Assert.Same(Df.bigBorder, Df.dialogueImageBorder.GetComponent<RawImage>().texture);
+            Lua.Call("LoadDialogueImage", "Portrait");
             Assert.Same(Df.mediumBorder, Df.dialogueImageBorder.GetComponent<RawImage>().texture);
             map.musicSpeaker.Stop();
             Lua.Call("PlayTrack", "Theme");
@@ -173,7 +181,6 @@ public class DialogueTests : GameTest
             Assert.Same(shot, Host.LastOneShot(map.sfxSpeaker));
             Lua.Call("Autosave");
             Assert.True(GameManager.slots[0]);
-            Lua.Call("ReturnToActivity", "anything");
             Lua.Call("GoToAct", "2");
 
             // Heal and wound, clamped to 0..hp, for all, others, the player, a random other, or an id.

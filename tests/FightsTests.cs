@@ -182,9 +182,17 @@ public class FightsTests : GameTest
         Assert.Single(Private<List<PlayCardEffect>>("alliesActiveEffects"));
         Assert.Equal(1, Private<int>("numMaxCards"));
         Assert.InRange(Private<float>("timerIA"), 0.19f, 0.31f);
+
+        // On the enemy's turn a multi-melee shows its damage on the allies, as every attack does.
+        Fight.ShowEffect(new PlayCard { visualEffect = "MultiMelee" }, 9, 0, 0);
+        Assert.Contains(GameObject.Find("FightCanvas").GetComponentsInChildren<FloatingText>(), t => t.anim.GetComponent<Text>().text == "9");
+
+        // Rolls: damage first, then power rolls of 1, under the probability, take the strongest combo at once:
+        // the frenzy, halved by the guard (a fallback pick of 1 would be the bite).
+        SetRolls(1, 1, 1, 1);
         float hp = Private<float>("actualAlliesHPValue");
         UntilPlayersTurnOrEnd();
         Assert.Empty(Private<List<PlayCardEffect>>("alliesActiveEffects"));
-        Assert.Contains(hp - Private<float>("actualAlliesHPValue"), new[] { 3f, 7f });
+        Assert.Equal(7f, hp - Private<float>("actualAlliesHPValue"));
     }
 }

@@ -142,9 +142,11 @@ public class InventoryTests : GameTest
         Assert.False(Inv.craftingButton.GetComponent<Button>().interactable);
         Assert.Equal((int)SlotStates.Lock, Inv.recipesObjects[0].GetComponent<InventorySlotController>().containedObj.slotState);
 
+        // Right-click fills the first slot while it is empty, then the second.
         RightClick(Slot(Inv.inventoryContentGrid, "item_knife"));
         Assert.Null(Equipped(Inv.slotCraftingResult).item);
-        Drag(Slot(Inv.inventoryContentGrid, "item_scrap"), Inv.slotCrafting2.transform.position);
+        RightClick(Slot(Inv.inventoryContentGrid, "item_scrap"));
+        Assert.Equal("item_knife", Equipped(Inv.slotCrafting1).item.id);
         Assert.Equal("item_spear", Equipped(Inv.slotCraftingResult).item.id);
         RightClick(Equipped(Inv.slotCrafting2));
         Assert.Null(Equipped(Inv.slotCraftingResult).item);
@@ -180,14 +182,14 @@ public class InventoryTests : GameTest
         ruins.unlockLootPackagesChance = true;
         ruins.chanceLoot.AddRange(GameManager.UnfoldLoot("loot_ruinsChance", true));
 
-        // Rolls: no chance, no danger, the package, no random weapon, the flavour text.
-        Scavenge("place_ruins", 99, 99, 0, 0, 0);
+        // Rolls: no chance, no danger, the package, one random weapon (the last, the bow), the flavour text.
+        Scavenge("place_ruins", 99, 99, 0, 1, 2, 0);
         Assert.Equal(2, GameManager.actualInventoryMode);
         Assert.DoesNotContain("HuntingScavenging", Host.LoadedScenes);
         Assert.Equal(GameManager.GetLocalizedString("string_inventoryEndScavengingTitle"), Inv.endEventTitle.GetComponent<Text>().text);
         Assert.Equal(GameManager.GetLocalizedString("string_flavor_scavenging1"), Inv.endEventMessage.GetComponent<Text>().text);
         Assert.True(Inv.endScavengingImage.activeSelf);
-        Assert.Equal(new[] { "item_scrap", "item_recipeBandage", "SmokeGrenade" }, Inv.endEventLootGrid.GetComponentsInChildren<InventorySlotController>().Select(s => s.containedObj.id));
+        Assert.Equal(new[] { "item_scrap", "item_recipeBandage", "item_bow", "SmokeGrenade" }, Inv.endEventLootGrid.GetComponentsInChildren<InventorySlotController>().Select(s => s.containedObj.id));
         Assert.True(Slot(Inv.endEventLootGrid, "SmokeGrenade").chanceStar.activeSelf);
         Assert.False(ruins.unlockLootPackagesChance);
 
@@ -216,10 +218,11 @@ public class InventoryTests : GameTest
     {
         NewGame();
         GameManager.AddItemToInventory("item_scrap", GameManager.startingInventorySlots - GameManager.inventoryOccupiedSlots - 1);
-        // Rolls: no chance, no danger, the package, three random components (cloth twice, scrap).
-        Scavenge("place_forest", 99, 99, 0, 3, 0, 1, 0);
+        // Rolls: no chance, no danger, the package, two random components (both cloth), the last flavour text.
+        Scavenge("place_forest", 99, 99, 0, 3, 0, 0, 1);
         Assert.Equal(1, GameManager.actualInventoryMode);
         Assert.Equal(3, Inv.loot.Single(i => i.id == "item_cloth").quantity);
+        Assert.Equal(GameManager.GetLocalizedString("string_flavor_hunt2"), Inv.endEventMessage.GetComponent<Text>().text);
         int food = Qty("item_food");
 
         // Resourceable meat always goes in as food; the cloth stack doesn't fit whole.
@@ -233,6 +236,7 @@ public class InventoryTests : GameTest
         Assert.Equal(1, Qty("item_cloth"));
         Assert.Equal(2, Inv.loot.Single(i => i.id == "item_cloth").quantity);
         Assert.All(Inv.lootObjects.Select(o => o.GetComponent<InventorySlotController>()), s => Assert.Equal((int)SlotStates.Lock, s.slotState));
+        Assert.False(Inv.buttonTakeAll.GetComponent<Button>().interactable);
 
         Inv.CloseScene(true);
         GameManager.ResolveMessageBox(1);

@@ -35,6 +35,11 @@ public class MapTests : GameTest
         Assert.Equal("item_leatherJacket", player.inventory.Single(i => i.currentSlot == "Armor").id);
         Assert.DoesNotContain(player.inventory, i => i.currentSlot.StartsWith("Weapon"));
         Assert.Empty(Host.Errors);
+
+        // The tutorial's node is left behind: walking back to it arrives and pays food.
+        Assert.False(Node(GameManager.startTutorialNode).currentNode);
+        Travel(GameManager.startTutorialNode);
+        Assert.Equal(GameManager.startingFood - GameManager.movingCost, Food);
     }
 
     private static Mover Marker { get { return GameManager.characters.Single(c => c.isPlayer).playerObj.GetComponent<Mover>(); } }
@@ -100,6 +105,7 @@ public class MapTests : GameTest
         float hp = player.actualHp;
         Travel(4);
         Travel(2);
+        Assert.Equal(new[] { "place_ruins" }, Map.placesCanvas.GetComponentsInChildren<PlacesController>().Where(p => p.questTarget).Select(p => p.placeId));
         Assert.Equal(0, Food);
         Assert.Equal(hp - 2 * GameManager.starvingDamage, player.actualHp);
         Assert.Equal(0, forest.timeRespawn);

@@ -61,10 +61,12 @@ public class MenuTests : GameTest
     [Fact]
     public void CharacterCreationBuildsThePlayerAndStartsTheGame()
     {
+        PlayerPrefs.SetInt("language", 1);
         OpenCharacterCreation("ExplorerImageButton");
         Assert.Same(GameManager.enemiesExp, GameManager.enemies);
         CharacterCreationManager cc = GameManager.characterCreationManager;
         Assert.Equal(GameManager.maxAvailablePoints, cc.availablePoints);
+        Assert.Equal(string.Format("Punti disponibili: {0}", cc.availablePoints), cc.pointsText.GetComponent<Text>().text);
         Assert.Equal(GameManager.skills.Count, cc.skillBarsCanvas.transform.childCount);
 
         Bar("skill_athletics").LevelSelected(3);
@@ -74,7 +76,7 @@ public class MenuTests : GameTest
         Assert.Equal(2, Bar("skill_athletics").actualLevel);
         Assert.Equal(GameManager.maxAvailablePoints - 3, cc.availablePoints);
         Assert.False(Level("skill_athletics", 3).isOn);
-        Assert.Equal(string.Format("Points available: {0}", cc.availablePoints), cc.pointsText.GetComponent<Text>().text);
+        Assert.Equal(string.Format("Punti disponibili: {0}", cc.availablePoints), cc.pointsText.GetComponent<Text>().text);
 
         cc.AvatarPrevious();
         Assert.Equal(2, cc.avatarID);

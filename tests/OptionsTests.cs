@@ -186,10 +186,10 @@ public class OptionsTests : GameTest
         Assert.Equal(1f, group.alpha);
 
         Host.Click(0);
-        Host.Frames(2);
-        Assert.True(group.alpha < 1f);
+        Host.Frames(31);
+        Assert.InRange(group.alpha, 0.4f, 0.6f);
         Assert.True(group.blocksRaycasts);
-        Host.Frames(60);
+        Host.Frames(40);
         Assert.Equal(0f, group.alpha);
         Assert.False(group.interactable);
         Assert.False(group.blocksRaycasts);

@@ -78,9 +78,8 @@ public class SaveTests : GameTest
         Row(3).OnClick();
         Assert.Equal("box_overwriteGame", GameManager.actualMessageBox);
         GameManager.ResolveMessageBox(0);
-        Assert.Equal("MainGame", SceneManager.GetActiveScene().name);
-        SceneManager.UnloadSceneAsync("LoadSave");
-        OpenLoadSave(false);
+        Assert.Equal("LoadSave", SceneManager.GetActiveScene().name);
+        Assert.Equal("LoadSave", GameManager.actualScene);
         Row(3).OnClick();
         GameManager.ResolveMessageBox(1);
         Host.Frame();
@@ -170,6 +169,16 @@ public class SaveTests : GameTest
         Host.Frame();
         Assert.Equal(new[] { "MainGame" }, Host.LoadedScenes);
         Assert.Equal(GameManager.startNode, GameManager.mapManager.actualNode.id);
+        Assert.Equal(1, GameManager.lastSaveSlot);
+
+        // The loaded game is no longer over: a load asks again, and no leaves the panel to Escape.
+        OpenLoadSave(false);
+        Row(1).OnClick();
+        Assert.Equal("box_overwriteGame", GameManager.actualMessageBox);
+        GameManager.ResolveMessageBox(0);
+        Host.Press(KeyCode.Escape);
+        Host.Frame();
+        Assert.Equal(new[] { "MainGame" }, Host.LoadedScenes);
 
         Talk("Events/Last Breath", () => Lua.Call("GameOver"), false);
         Host.Frame();
