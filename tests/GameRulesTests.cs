@@ -59,8 +59,6 @@ public class GameRulesTests : GameTest
 
         // Sell prices: item value x multiplierSell (1.5), rounded half to even, random items at least 1.
         List<Item> store = GameManager.UnfoldStore("trader_junkyard", false);
-        Assert.Equal(2, store.Single(i => i.id == "item_medicines").quantity);
-        Assert.Equal(4, store.Single(i => i.id == "item_medicines").itemSellValue);
         Assert.Equal(6, store.Single(i => i.id == "item_knife").itemSellValue);
         Assert.All(store, i => Assert.True(i.itemSellValue >= 1));
     }

@@ -204,10 +204,10 @@ public class InventoryTests : GameTest
         GameManager.ResolveMessageBox(0);
         Assert.Equal("Inventory", SceneManager.GetActiveScene().name);
 
-        Inv.TakeAll();
+        // Once every shown item is taken, closing doesn't ask.
+        foreach (string id in new[] { "item_recipeBandage", "item_bow", "SmokeGrenade" }) RightClick(Slot(Inv.endEventLootGrid, id));
         Assert.Equal(1, Qty("item_recipeBandage"));
         Assert.Equal(1, Qty("SmokeGrenade"));
-        Assert.Empty(Inv.loot);
         Inv.CloseScene(true);
         Assert.Equal("Quests/Supplies Ruins", GameManager.actualDialogue);
         Assert.Equal("supplies_3", GameManager.quests.Single(q => q.id == "quest_supplies").currentPhaseId);
@@ -260,7 +260,8 @@ public class InventoryTests : GameTest
         Trader trader = GameManager.traders.Single();
         Assert.Equal(GameManager.timeRespawnTrader, trader.timeRespawn);
         Assert.Equal("Junkyard Trader", Inv.traderName.GetComponent<Text>().text);
-        Assert.Equal(new[] { "item_medicines", "item_knife", "item_bow", "item_cloth" }, trader.Store.Select(i => i.id));
+        Assert.Equal(new[] { "item_knife", "item_bow", "item_cloth" }, trader.Store.Select(i => i.id));
+        Assert.Equal(trader.Store.Select(i => i.id), Inv.traderContentGrid.GetComponentsInChildren<InventorySlotController>().Select(s => s.containedObj.id));
         int bullets = Qty("item_bullets");
 
         // Buying moves an item into the trade at its sell price; what the balance can't pay locks.

@@ -24,6 +24,10 @@ public class SaveTests : GameTest
     public void SaveLoadAndDeleteSlots()
     {
         NewGame();
+        // Saved away from the start, on node 4.
+        Mover marker = GameManager.characters.Single(c => c.isPlayer).playerObj.GetComponent<Mover>();
+        GameManager.mapNodes.Single(n => n.id == 4).nodeObj.GetComponent<NodeController>().ChangePlayerTarget();
+        for (int i = 0; i < 1000 && marker.targetNode != null; i++) Host.Frame();
         OnScene("LoadSave", FillLoadSave);
         OpenLoadSave(true);
         Assert.Equal("LoadSave", SceneManager.GetActiveScene().name);
@@ -36,6 +40,7 @@ public class SaveTests : GameTest
         // The state that a load brings back.
         GameManager.AddItemToInventory("item_scrap", 3);
         GameManager.ChangeQuestState("quest_supplies", 1);
+        GameManager.ChangeQuestPhase("quest_supplies");
         GameManager.casualEvents.Add(new CasualEvent("Events/Casual", 4));
         GameManager.craftingCombinations.Single(c => c.id == "crafting_bandage").isPresent = true;
         GameManager.characters.Single(c => c.id == "Demetra").isPresent = true;
@@ -85,7 +90,7 @@ public class SaveTests : GameTest
         Host.Frame();
         Assert.Equal(new[] { "MainGame" }, Host.LoadedScenes);
         Assert.Equal(3, GameManager.GetItemQuantity("item_scrap"));
-        Assert.Equal("supplies_1", GameManager.quests.Single(q => q.id == "quest_supplies").currentPhaseId);
+        Assert.Equal("supplies_2", GameManager.quests.Single(q => q.id == "quest_supplies").currentPhaseId);
         Assert.Equal(3, GameManager.casualEvents.Single().stepNumber);
         Assert.True(GameManager.craftingCombinations.Single(c => c.id == "crafting_bandage").isPresent);
         Assert.True(GameManager.characters.Single(c => c.id == "Demetra").isPresent);
@@ -98,7 +103,8 @@ public class SaveTests : GameTest
         Assert.Equal(player.hp, loaded.hp);
         Assert.Equal("item_leatherJacket", loaded.inventory.Single(i => i.currentSlot == "Armor").id);
         Assert.Equal(new Vector3(3f, 2f, -10f), Camera.main.transform.position);
-        Assert.Equal(GameManager.startNode, GameManager.mapManager.actualNode.id);
+        Assert.Equal(4, GameManager.mapManager.actualNode.id);
+        Assert.Equal(new[] { 2, 3, 5 }, GameManager.mapNodes.Where(n => n.nodeObj.GetComponent<NodeController>().active).Select(n => n.id));
         Assert.Contains("metTrader", GameManager.dialogueSystemSaveData);
 
         // Deleting asks; yes hides the slot.
