@@ -25,7 +25,7 @@ public class FightsTests : GameTest
         GameManager.AddItemToInventory("item_pistol", 1);
         GameManager.EquipItem(player, GameManager.items.Single(i => i.id == "item_pistol"), "Weapon1");
         OnScene("Fights", FillFights);
-        GameManager.tutorialFights = false;
+        GameManager.tutorialFights = GameManager.tutorialInventory = false;
         GameManager.StartFight(enemyId, false);
         Host.Frame();
     }
@@ -194,5 +194,12 @@ public class FightsTests : GameTest
         UntilPlayersTurnOrEnd();
         Assert.Empty(Private<List<PlayCardEffect>>("alliesActiveEffects"));
         Assert.Equal(7f, hp - Private<float>("actualAlliesHPValue"));
+        // A scream made seconds after its prefab lives until its particle ends.
+        Host.Frames(90);
+        Fight.ShowEffect(new PlayCard { visualEffect = "MoralDamage" }, 0, 0, 4);
+        Host.Frame();
+        Assert.NotNull(GameObject.Find("ScreamParticle"));
+        Host.Frames(60);
+        Assert.Null(GameObject.Find("ScreamParticle"));
     }
 }

@@ -221,7 +221,9 @@ public abstract class GameTest : IDisposable
         MapManager map = Make("MapManager").AddComponent<MapManager>();
         map.sfxSpeaker = Make("MapSfx").AddComponent<AudioSource>();
         map.musicSpeaker = Make("MapMusic").AddComponent<AudioSource>();
-        map.ambient = new AudioClip[] { null };
+        AudioClip ambient = new AudioClip();
+        Host.SetClipLength(ambient, 120f);
+        map.ambient = new[] { ambient };
         map.worldSpaceCanvas = Make("WorldSpaceCanvas");
         map.worldSpaceCanvas.transform.localScale = new Vector3(0.01f, 0.01f, 1f);
         map.placesCanvas = Make("PlacesCanvas");
@@ -384,10 +386,11 @@ public abstract class GameTest : IDisposable
         return go;
     }
 
-    private static GameObject Toggled(string name)
+    /// <summary>A panel toggle wired, as the scene wires it, to open its view.</summary>
+    private static GameObject Toggled(string name, InventoryManager im, InventoryModes view)
     {
         GameObject go = Make(name);
-        go.AddComponent<Toggle>();
+        go.AddComponent<Toggle>().onValueChanged.AddListener(on => im.ChangeView((int)view));
         return go;
     }
 
@@ -408,12 +411,12 @@ public abstract class GameTest : IDisposable
         Make("InnerItem", item, false).AddComponent<RawImage>();
         im.prefabInventorySlot = Host.Asset(slot);
         im.actionPrefab = Prefab("Action", typeof(RawImage), typeof(ActionController));
-        im.charactersPanelButton = Toggled("CharactersButton");
-        im.craftingPanelButton = Toggled("CraftingButton");
-        im.endFightPanelButton = Toggled("EndFightButton");
-        im.endHuntingPanelButton = Toggled("EndHuntButton");
-        im.endScavengingPanelButton = Toggled("EndScavengingButton");
-        im.tradePanelButton = Toggled("TradeButton");
+        im.charactersPanelButton = Toggled("CharactersButton", im, InventoryModes.Inventory);
+        im.craftingPanelButton = Toggled("CraftingButton", im, InventoryModes.Crafting);
+        im.endFightPanelButton = Toggled("EndFightButton", im, InventoryModes.FightEnd);
+        im.endHuntingPanelButton = Toggled("EndHuntButton", im, InventoryModes.Hunting);
+        im.endScavengingPanelButton = Toggled("EndScavengingButton", im, InventoryModes.Scavenging);
+        im.tradePanelButton = Toggled("TradeButton", im, InventoryModes.Trading);
         im.inventoryCanvas = Make("InventoryCanvas");
         im.inventoryGrid = Make("InventoryGrid");
         im.inventoryGrid.transform.localPosition = new Vector3(-5f, 0f, 0f);

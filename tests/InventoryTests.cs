@@ -44,13 +44,14 @@ public class InventoryTests : GameTest
         scroll.OnEndDrag(data);
     }
 
-    private static void OpenInventory(int view)
+    /// <summary>Opens the Inventory with key I, then the crafting panel by its toggle.</summary>
+    private static void OpenCrafting()
     {
         OnScene("Inventory", FillInventory);
         GameManager.tutorialInventory = GameManager.tutorialCrafting = GameManager.tutorialTrading = false;
         Host.Press(KeyCode.I);
         Host.Frames(2);
-        Inv.ChangeView(view);
+        Inv.craftingPanelButton.GetComponent<Toggle>().isOn = true;
     }
 
     [Fact]
@@ -62,7 +63,6 @@ public class InventoryTests : GameTest
         OnScene("Inventory", FillInventory);
         Host.Press(KeyCode.I);
         Host.Frames(2);
-        Inv.ChangeView(0);
         Assert.Equal("Tutorial/Inventory", GameManager.actualDialogue);
         SceneManager.UnloadSceneAsync("Dialogue");
         SceneManager.SetActiveScene(SceneManager.GetSceneByName("Inventory"));
@@ -128,7 +128,7 @@ public class InventoryTests : GameTest
     {
         NewGame();
         foreach (string id in new[] { "item_recipeBandage", "item_cloth", "item_cloth", "item_knife", "item_scrap" }) GameManager.AddItemToInventory(id, 1);
-        OpenInventory(5);
+        OpenCrafting();
         InventorySlotController[] recipe = Inv.recipesContentGrid.GetComponentsInChildren<InventorySlotController>();
         Assert.Equal(new[] { "item_cloth", "item_cloth", "item_bandage" }, recipe.Select(r => r.containedObj.id));
         Assert.All(recipe, r => Assert.Equal((int)SlotStates.Empty, r.containedObj.slotState));
@@ -168,7 +168,6 @@ public class InventoryTests : GameTest
         SetRolls(rolls);
         GameManager.huntScavengeManager.StartPlace();
         Host.Frame();
-        Inv.ChangeView(GameManager.actualInventoryMode);
     }
 
     [Fact]
@@ -256,7 +255,6 @@ public class InventoryTests : GameTest
         GameManager.mapManager.TestConsoleText();
         SetRolls(1, 0);
         Host.Frame();
-        Inv.ChangeView(4);
         Trader trader = GameManager.traders.Single();
         Assert.Equal(GameManager.timeRespawnTrader, trader.timeRespawn);
         Assert.Equal("Junkyard Trader", Inv.traderName.GetComponent<Text>().text);
@@ -321,7 +319,6 @@ public class InventoryTests : GameTest
         GameManager.tutorialTrading = false;
         GameManager.OpenTrader("trader_junkyard");
         Host.Frame();
-        Inv.ChangeView(4);
         Inv.RefreshInventory();
         // Buy prices: item value x multiplierBuy (0.5), at least 1.
         Assert.Equal(4, GameManager.items.Single(i => i.id == "item_bow").itemBuyValue);

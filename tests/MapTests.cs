@@ -234,11 +234,18 @@ public class MapTests : GameTest
         Console("giveresources");
         Assert.Equal(9000, GameManager.GetItemQuantity("item_food"));
         Assert.Equal(500, GameManager.GetItemQuantity("item_medicines"));
+        // The ambient track still plays, so a new track fades in after it.
         AudioClip track = new AudioClip();
+        Host.SetClipLength(track, 60f);
         Host.Register("Audio/Soundtrack/Theme", track);
-        Map.musicSpeaker.Stop();
+        Assert.Same(Map.ambient[0], Host.LastOneShot(Map.musicSpeaker));
         Console("playtrack Theme");
+        Host.Frames(60);
+        Assert.Same(Map.ambient[0], Host.LastOneShot(Map.musicSpeaker));
+        Assert.InRange(Map.musicSpeaker.volume, 0.01f, GameManager.volume * 0.6f);
+        Host.Frames(70);
         Assert.Same(track, Host.LastOneShot(Map.musicSpeaker));
+        Assert.Equal(GameManager.volume, Map.musicSpeaker.volume);
         Console("resetach");
         Console("fullparty Demetra");
         Assert.False(GameManager.characters.Single(c => c.id == "Fang").isPresent);

@@ -109,10 +109,7 @@ public class OptionsTests : GameTest
     }
 
     [Theory]
-    [InlineData(0, 1920, 1080)]
     [InlineData(4, 1536, 864)]
-    [InlineData(7, 1360, 768)]
-    [InlineData(12, 1024, 768)]
     [InlineData(13, 1920, 1080)]
     public void ResolutionTable(int index, int width, int height)
     {

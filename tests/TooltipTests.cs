@@ -40,7 +40,7 @@ public class TooltipTests : GameTest
         GameManager.tutorialInventory = GameManager.tutorialCrafting = false;
         Host.Press(KeyCode.I);
         Host.Frames(2);
-        GameManager.inventoryManager.ChangeView(5);
+        GameManager.inventoryManager.craftingPanelButton.GetComponent<Toggle>().isOn = true;
         InventorySlotController cloth = GameManager.inventoryManager.inventoryContentGrid.GetComponentsInChildren<InventorySlotController>().Single(s => s.containedObj.id == "item_cloth");
         cloth.GetComponent<ButtonExtended>().OnPointerEnter(new PointerEventData());
         tc = Shown(GameManager.inventoryManager.tooltipParent);

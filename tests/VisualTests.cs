@@ -40,11 +40,12 @@ public class VisualTests : GameTest
         Assert.True(GameManager.mainMenuManager.openedDifficulty);
         Click(menu.quit);
         Assert.True(Host.QuitRequested);
+        // The black image takes the given time; the texts always take 3 s.
         menu.FadeOut(1f);
-        Host.Frames(30);
-        Assert.InRange(menu.blackFade.color.a, 0.3f, 0.7f);
-        Host.Frames(160);
+        Host.Frames(65);
         Assert.Equal(1f, menu.blackFade.color.a);
+        Assert.True(menu.texts[0].color.a > 0.5f);
+        Host.Frames(120);
         Assert.Equal(0f, menu.texts[0].color.a);
     }
 
@@ -199,20 +200,26 @@ public class VisualTests : GameTest
         Assert.Same(ost.credits, ost.bgm.clip);
         Assert.True(ost.bgm.isPlaying);
 
+        // The planet shakes within its own strength for the given time.
         Planet planet = Make("Planet").AddComponent<Planet>();
+        planet.shakeStrength = 0.2f;
         planet.Shake(0.5f);
-        Host.Frame();
+        Host.Frames(25);
         Assert.NotEqual(new Vector3(0f, 0f, 0f), planet.transform.localPosition);
-        Host.Frames(40);
+        Assert.True(Vector3.Distance(planet.transform.localPosition, new Vector3(0f, 0f, 0f)) <= 0.2f);
+        Host.Frames(10);
         Assert.Equal(new Vector3(0f, 0f, 0f), planet.transform.localPosition);
 
+        // A walker turned 90 degrees about y walks along its own facing.
         GameObject walker = Make("Walker");
+        walker.transform.Rotate(new Vector3(0f, 90f, 0f));
         walker.AddComponent<CharacterController>();
         walker.AddComponent<Movement>();
         Host.Axis("Horizontal", 1f);
         Host.Frames(60);
-        Assert.Equal(6f, walker.transform.position.x, 1);
+        Assert.Equal(0f, walker.transform.position.x, 1);
         Assert.Equal(-10f, walker.transform.position.y, 1);
+        Assert.Equal(-6f, walker.transform.position.z, 1);
 
         GameObject sky = Make("Sky");
         sky.AddComponent<Camera>();

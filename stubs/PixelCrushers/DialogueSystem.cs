@@ -15,7 +15,7 @@ namespace PixelCrushers.DialogueSystem
 
     public class UnityUIDialogueUI : MonoBehaviour, IDialogueUI { }
 
-    public enum DatabaseResetOptions { RevertToDefault, KeepAllLoaded }
+    public enum DatabaseResetOptions { RevertToDefault }
 
     public static class DialogueManager
     {
@@ -108,7 +108,7 @@ namespace PixelCrushers.DialogueSystem
 
         public static void ApplySaveData(string saveData, DatabaseResetOptions databaseResetOptions = DatabaseResetOptions.RevertToDefault)
         {
-            if (databaseResetOptions == DatabaseResetOptions.RevertToDefault) DialogueLua.variables.Clear();
+            DialogueLua.variables.Clear();
             if (string.IsNullOrEmpty(saveData)) return;
             foreach (string pair in saveData.Split(';'))
             {

@@ -255,7 +255,6 @@ namespace UnityEngine
         internal static void Step(Coroutine c)
         {
             if (c.waitingFor != null && !c.waitingFor.done) return;
-            if (Time.time < c.resumeAt) return;
             c.lastFrame = frameCount;
             c.waitingFor = null;
             if (!c.routine.MoveNext())
@@ -265,8 +264,6 @@ namespace UnityEngine
                 return;
             }
             object yielded = c.routine.Current;
-            WaitForSeconds wait = yielded as WaitForSeconds;
-            c.resumeAt = wait != null ? Time.time + wait.seconds : 0f;
             if (yielded is Coroutine) c.waitingFor = (Coroutine)yielded;
             else if (yielded is IEnumerator) c.waitingFor = c.owner.StartCoroutine((IEnumerator)yielded);
         }
@@ -363,8 +360,8 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// As the engine's serializer does for a new component: its inspector fields (public or
-        /// [SerializeField]) of list, array and string types are never null.
+        /// As the engine's serializer does for a new component: its inspector fields (the public
+        /// ones) of list, array and string types are never null.
         /// </summary>
         internal static void SerializedDefaults(Component c)
         {
@@ -372,7 +369,7 @@ namespace UnityEngine
             for (Type t = c.GetType(); t != null && !plumbing.Contains(t) && t != typeof(Behaviour); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if ((!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) || f.IsInitOnly || f.GetValue(c) != null) continue;
+                    if (!f.IsPublic || f.IsInitOnly || f.GetValue(c) != null) continue;
                     if (f.FieldType == typeof(string)) f.SetValue(c, string.Empty);
                     else if (f.FieldType.IsArray) f.SetValue(c, Array.CreateInstance(f.FieldType.GetElementType(), 0));
                     else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(f.FieldType));
@@ -390,7 +387,7 @@ namespace UnityEngine
                 {
                     if (t == typeof(Behaviour) && f.Name != "isEnabled") continue;
                     bool engineField = t.Assembly == typeof(Object).Assembly;
-                    if (!engineField && !f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
+                    if (!engineField && !f.IsPublic) continue;
                     if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
                     f.SetValue(to, Remap(f.GetValue(from), map));
                 }
@@ -422,6 +419,4 @@ namespace UnityEngine
             return value;
         }
     }
-
-    internal sealed class SerializeField : Attribute { }
 }

@@ -169,9 +169,17 @@ namespace UnityEngine
             rotation = q;
         }
 
-        public void Translate(Vector3 translation) { position = position + translation; }
+        public void Translate(Vector3 translation) { position = position + TransformDirection(translation); }
 
-        public Vector3 TransformDirection(Vector3 direction) { return direction; }
+        /// <summary>A local direction in world space: turned about z, then x, then y, as the engine applies Euler angles.</summary>
+        public Vector3 TransformDirection(Vector3 direction)
+        {
+            Vector3 e = rotation.eulerAngles * (float)(Math.PI / 180.0);
+            float cz = (float)Math.Cos(e.z), sz = (float)Math.Sin(e.z), cx = (float)Math.Cos(e.x), sx = (float)Math.Sin(e.x), cy = (float)Math.Cos(e.y), sy = (float)Math.Sin(e.y);
+            Vector3 v = new Vector3(direction.x * cz - direction.y * sz, direction.x * sz + direction.y * cz, direction.z);
+            v = new Vector3(v.x, v.y * cx - v.z * sx, v.y * sx + v.z * cx);
+            return new Vector3(v.x * cy + v.z * sy, v.y, v.z * cy - v.x * sy);
+        }
     }
 
     public class RectTransform : Transform

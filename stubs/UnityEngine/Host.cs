@@ -80,6 +80,8 @@ namespace StandIn
 
         public static void SetClipLength(Animator animator, float seconds) { animator.current.length = seconds; }
 
+        public static void SetClipLength(AudioClip clip, float seconds) { clip.length = seconds; }
+
         /// <summary>Unloads every scene and forgets registrations, input, handlers and recorded calls.</summary>
         public static void Reset()
         {

@@ -82,7 +82,6 @@ namespace UnityEngine
             throw new ArgumentException("Only game objects and components can be instantiated");
         }
 
-        internal Object ShallowCopy() { return (Object)MemberwiseClone(); }
     }
 
     public class Component : Object
@@ -130,7 +129,6 @@ namespace UnityEngine
     {
         internal IEnumerator routine;
         internal MonoBehaviour owner;
-        internal float resumeAt;
         internal Coroutine waitingFor;
         internal int lastFrame;
         internal bool done;

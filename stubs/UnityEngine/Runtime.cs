@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine's runtime services and plain components: Time, Input, Screen,
 // Application, PlayerPrefs (kept in a file under persistentDataPath), Resources (reads the
 // Resources folder next to the assemblies), Debug, SystemInfo, settings, Camera, audio, Animator,
-// ParticleSystem, CanvasGroup, CharacterController, AsyncOperation and WaitForSeconds.
+// ParticleSystem, CanvasGroup, CharacterController and AsyncOperation.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -227,7 +227,10 @@ namespace UnityEngine
 
     public class Texture2D : Texture { }
 
-    public class AudioClip : Object { }
+    public class AudioClip : Object
+    {
+        public float length { get; internal set; }
+    }
 
     public class AnimationClip : Object
     {
@@ -256,21 +259,27 @@ namespace UnityEngine
     {
         internal AudioClip lastOneShot;
         private bool playing;
+        private float oneShotsEnd;
 
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
-        public bool isPlaying { get { return playing; } }
+        public bool isPlaying { get { return playing || Time.time < oneShotsEnd; } }
 
         public void Play() { playing = true; }
 
-        public void Stop() { playing = false; }
+        public void Stop() { playing = false; oneShotsEnd = 0f; }
 
-        public void PlayOneShot(AudioClip clip, float volumeScale) { lastOneShot = clip; }
+        public void PlayOneShot(AudioClip clip, float volumeScale)
+        {
+            if (clip == null) return;
+            lastOneShot = clip;
+            oneShotsEnd = Mathf.Max(oneShotsEnd, Time.time + clip.length);
+        }
     }
 
     public class ParticleSystem : Component
     {
-        internal float stopsAt = Time.time + 1f;
+        [NonSerialized] internal float stopsAt = Time.time + 1f;
 
         public bool isPlaying { get { return Time.time < stopsAt; } }
     }
@@ -342,12 +351,5 @@ namespace UnityEngine
             Engine.pendingLoads.Remove(this);
             Engine.Load(sceneName, mode);
         }
-    }
-
-    public class WaitForSeconds
-    {
-        internal readonly float seconds;
-
-        public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for Unity's UI package (UnityEngine.UI, UnityEngine.EventSystems, UnityEngine.Events):
-// the values that the scripts set and read, button clicks through onClick, toggles and groups.
+// the values that the scripts set and read, button clicks through onClick, toggles through
+// onValueChanged, and groups.
 // Nothing is drawn.
 using System.Collections.Generic;
 using System.Linq;
@@ -9,6 +10,8 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
+
+    public delegate void UnityAction<T0>(T0 arg0);
 
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
@@ -32,6 +35,25 @@ namespace UnityEngine.Events
         {
             UnityEvent copy = (UnityEvent)MemberwiseClone();
             copy.listeners = new List<UnityAction>(listeners);
+            return copy;
+        }
+    }
+
+    public class UnityEvent<T0> : UnityEventBase
+    {
+        private List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
+
+        public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
+
+        public void Invoke(T0 arg0)
+        {
+            foreach (UnityAction<T0> call in listeners.ToList()) call(arg0);
+        }
+
+        internal override UnityEventBase Copy()
+        {
+            UnityEvent<T0> copy = (UnityEvent<T0>)MemberwiseClone();
+            copy.listeners = new List<UnityAction<T0>>(listeners);
             return copy;
         }
     }
@@ -109,7 +131,23 @@ namespace UnityEngine.UI
 
     public class Toggle : Selectable
     {
-        public bool isOn { get; set; }
+        public class ToggleEvent : UnityEvent<bool> { }
+
+        private bool on;
+
+        public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+
+        /// <summary>A new value raises onValueChanged, as the engine's toggle does.</summary>
+        public bool isOn
+        {
+            get { return on; }
+            set
+            {
+                if (on == value) return;
+                on = value;
+                onValueChanged.Invoke(value);
+            }
+        }
     }
 
     public class ToggleGroup : UIBehaviour
