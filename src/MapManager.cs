@@ -296,9 +296,10 @@ public class MapManager : MonoBehaviour {
 
 	public void CreatePlayer() {
 
+		var player = GameManager.characters.Where(x => x.isPlayer).FirstOrDefault();
+
 		// An earlier marker's node is released first, as leaving it would.
-		var oldPlayer = GameManager.characters.Where(x => x.isPlayer).FirstOrDefault();
-		var oldMover = (oldPlayer != null && oldPlayer.playerObj != null) ? oldPlayer.playerObj.GetComponent<Mover>() : null;
+		var oldMover = (player != null && player.playerObj != null) ? player.playerObj.GetComponent<Mover>() : null;
 		if (oldMover != null && oldMover.currentNode != null) {
 			oldMover.currentNode.GetComponent<NodeController>().currentNode = false;
 		}
@@ -310,8 +311,6 @@ public class MapManager : MonoBehaviour {
 			// noCostMovement stays true only while the marker is placed. This presumably lets the
 			// placement skip the cost of moving.
 			GameManager.noCostMovement = true;
-
-			var player = GameManager.characters.Where(x => x.isPlayer).FirstOrDefault();
 
 			// Replaces any earlier marker so that only one player object exists.
 			if (player != null && player.playerObj != null) {

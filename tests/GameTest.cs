@@ -675,6 +675,22 @@ public abstract class GameTest : IDisposable
         script();
     }
 
+    protected static NodeController Node(int id)
+    {
+        return GameManager.mapNodes.Single(n => n.id == id).nodeObj.GetComponent<NodeController>();
+    }
+
+    private static Mover Marker { get { return GameManager.characters.Single(c => c.isPlayer).playerObj.GetComponent<Mover>(); } }
+
+    /// <summary>Clicks the node and runs frames until the marker arrives.</summary>
+    protected static void Travel(int nodeId)
+    {
+        Node(nodeId).ChangePlayerTarget();
+        for (int i = 0; i < 1000 && Marker.targetNode != null; i++) Host.Frame();
+        Assert.Null(Marker.targetNode);
+        Assert.Equal(nodeId, GameManager.mapManager.actualNode.id);
+    }
+
     /// <summary>Random numbers that the game's rolls take in turn (each kept within the roll's range), then random ones.</summary>
     protected static void SetRolls(params int[] values)
     {

@@ -10,11 +10,6 @@ public class MapTests : GameTest
 {
     private static MapManager Map { get { return GameManager.mapManager; } }
 
-    private static NodeController Node(int id)
-    {
-        return GameManager.mapNodes.Single(n => n.id == id).nodeObj.GetComponent<NodeController>();
-    }
-
     [Fact]
     public void MapStartBuildsNodesPlayerPlacesAndCards()
     {
@@ -40,17 +35,6 @@ public class MapTests : GameTest
         Assert.False(Node(GameManager.startTutorialNode).currentNode);
         Travel(GameManager.startTutorialNode);
         Assert.Equal(GameManager.startingFood - GameManager.movingCost, Food);
-    }
-
-    private static Mover Marker { get { return GameManager.characters.Single(c => c.isPlayer).playerObj.GetComponent<Mover>(); } }
-
-    /// <summary>Clicks the node and runs frames until the marker arrives.</summary>
-    private static void Travel(int nodeId)
-    {
-        Node(nodeId).ChangePlayerTarget();
-        for (int i = 0; i < 1000 && Marker.targetNode != null; i++) Host.Frame();
-        Assert.Null(Marker.targetNode);
-        Assert.Equal(nodeId, Map.actualNode.id);
     }
 
     private static int Food { get { return GameManager.GetItemQuantity("item_food"); } }

@@ -25,9 +25,7 @@ public class SaveTests : GameTest
     {
         NewGame();
         // Saved away from the start, on node 4.
-        Mover marker = GameManager.characters.Single(c => c.isPlayer).playerObj.GetComponent<Mover>();
-        GameManager.mapNodes.Single(n => n.id == 4).nodeObj.GetComponent<NodeController>().ChangePlayerTarget();
-        for (int i = 0; i < 1000 && marker.targetNode != null; i++) Host.Frame();
+        Travel(4);
         OnScene("LoadSave", FillLoadSave);
         OpenLoadSave(true);
         Assert.Equal("LoadSave", SceneManager.GetActiveScene().name);

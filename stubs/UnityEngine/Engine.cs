@@ -367,9 +367,9 @@ namespace UnityEngine
         {
             if (c.GetType().Assembly == typeof(Object).Assembly) return;
             for (Type t = c.GetType(); t != null && !plumbing.Contains(t) && t != typeof(Behaviour); t = t.BaseType)
-                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
                 {
-                    if (!f.IsPublic || f.IsInitOnly || f.GetValue(c) != null) continue;
+                    if (f.IsInitOnly || f.GetValue(c) != null) continue;
                     if (f.FieldType == typeof(string)) f.SetValue(c, string.Empty);
                     else if (f.FieldType.IsArray) f.SetValue(c, Array.CreateInstance(f.FieldType.GetElementType(), 0));
                     else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(f.FieldType));
