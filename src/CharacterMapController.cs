@@ -70,10 +70,9 @@ public class CharacterMapController : MonoBehaviour {
 		// reading id throws.
 		GameManager.actualInventoryCharacterId = GameManager.characters.Where (x => x.characterMapObj != null && x.characterMapObj.Equals (gameObject)).FirstOrDefault ().id;
 		GameManager.actualScene = "Inventory";
-		// LoadScene finishes on the next frame, so SetActiveScene straight after may not find the
-		// scene as loaded yet.
+		// LoadScene finishes on the next frame, so the scene is made active once it is loaded.
 		SceneManager.LoadScene ("Inventory", LoadSceneMode.Additive);
-		SceneManager.SetActiveScene (SceneManager.GetSceneByName ("Inventory"));
+		GameManager.SetActiveSceneOnLoad ("Inventory");
 		GameManager.mapManager.HideTooltip ();//Per ogni evenienza
 	}
 
@@ -83,7 +82,7 @@ public class CharacterMapController : MonoBehaviour {
 	public void OpenDiary(){
 		GameManager.actualScene = "Diary";
 		SceneManager.LoadScene ("Diary", LoadSceneMode.Additive);
-		SceneManager.SetActiveScene (SceneManager.GetSceneByName ("Diary"));
+		GameManager.SetActiveSceneOnLoad ("Diary");
 		GameManager.mapManager.HideTooltip ();//Per ogni evenienza
 	}
 		
@@ -93,7 +92,7 @@ public class CharacterMapController : MonoBehaviour {
 	public void OpenSkills(){
 		GameManager.actualScene = "CharacterCreation";
 		SceneManager.LoadScene ("CharacterCreation", LoadSceneMode.Additive);
-		SceneManager.SetActiveScene (SceneManager.GetSceneByName ("CharacterCreation"));
+		GameManager.SetActiveSceneOnLoad ("CharacterCreation");
 		GameManager.mapManager.HideTooltip ();//Per ogni evenienza
 	}
 

@@ -33,12 +33,12 @@ public class CutSceneManager : MonoBehaviour {
             // MainGame.
             eventSystem.SetActive(false);
 
-            // This lets the MainGame load, started earlier from character creation, activate. It
-            // needs asyncMainGame to be set already.
+            // This lets the MainGame load, started earlier from character creation, activate on a
+            // later frame. It needs asyncMainGame to be set already.
             GameManager.asyncMainGame.allowSceneActivation = true;
             GameManager.actualScene = "MainGame";
 
-            SceneManager.SetActiveScene(SceneManager.GetSceneByName("MainGame"));
+            GameManager.SetActiveSceneOnLoad("MainGame");
             SceneManager.UnloadSceneAsync("CutScene");
             if (!string.IsNullOrEmpty(GameManager.startTutorialDialogue))
                 GameManager.StartDialogue(GameManager.startTutorialDialogue, 0);

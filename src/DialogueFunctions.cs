@@ -838,7 +838,7 @@ public class DialogueFunctions : MonoBehaviour
 		GameManager.gameOver = true;
 		GameManager.actualScene = "GameOver";
 		SceneManager.LoadScene("GameOver", LoadSceneMode.Additive);
-		SceneManager.SetActiveScene(SceneManager.GetSceneByName("GameOver"));
+		GameManager.SetActiveSceneOnLoad("GameOver");
 	}
 
 	public void UnlockAchievement(string id)

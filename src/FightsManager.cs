@@ -1648,7 +1648,7 @@ public class FightsManager : MonoBehaviour {
         //Carica il livello selezionato
         GameManager.actualScene = "Inventory";
         SceneManager.LoadScene("Inventory", LoadSceneMode.Additive);
-        SceneManager.SetActiveScene(SceneManager.GetSceneByName("Inventory"));
+        GameManager.SetActiveSceneOnLoad("Inventory");
     }
 
     //Esegue le funzionalità di sconfitta e prosegui
@@ -1672,7 +1672,7 @@ public class FightsManager : MonoBehaviour {
             //Carica il livello selezionato
             GameManager.actualScene = "GameOver";
             SceneManager.LoadScene("GameOver", LoadSceneMode.Additive);
-            SceneManager.SetActiveScene(SceneManager.GetSceneByName("GameOver"));
+            GameManager.SetActiveSceneOnLoad("GameOver");
         }
         // The fight scene is unloaded after choosing the follow-up dialogue or game over.
         SceneManager.UnloadSceneAsync("Fights");

@@ -387,6 +387,22 @@ public static class GameManager
         }
     }
 
+    /// <summary>
+    /// An additive LoadScene completes on the next frame, so the scene is made active from
+    /// sceneLoaded once it is there.
+    /// </summary>
+    public static void SetActiveSceneOnLoad(string sceneName)
+    {
+        UnityEngine.Events.UnityAction<Scene, LoadSceneMode> activate = null;
+        activate = (scene, mode) =>
+        {
+            if (scene.name != sceneName) return;
+            SceneManager.sceneLoaded -= activate;
+            SceneManager.SetActiveScene(scene);
+        };
+        SceneManager.sceneLoaded += activate;
+    }
+
     public static void StartDialogue(string dialogueName, int dialogueType)
     {
         actualScene = "Dialogue";
@@ -395,7 +411,7 @@ public static class GameManager
         // Dialogue is loaded additively on top of the current scene and made active so that it
         // receives focus. EndCurrentDialogue unloads it again.
         SceneManager.LoadScene("Dialogue", LoadSceneMode.Additive);
-        SceneManager.SetActiveScene(SceneManager.GetSceneByName("Dialogue"));
+        SetActiveSceneOnLoad("Dialogue");
     }
 
     public static void EndCurrentDialogue(string returnToActivity, string fightId, string traderId)
@@ -415,7 +431,7 @@ public static class GameManager
             actualInventoryMode = place.areaType == "Scavenging" ? 2 : 1;
             actualScene = "Inventory";
             SceneManager.LoadScene("Inventory", LoadSceneMode.Additive);
-            SceneManager.SetActiveScene(SceneManager.GetSceneByName("Inventory"));
+            SetActiveSceneOnLoad("Inventory");
 
             mapManager.CreatePlaces(place.refNodeId);
         }
@@ -439,8 +455,8 @@ public static class GameManager
             SceneManager.SetActiveScene(SceneManager.GetSceneByName("MainGame"));
         }
 
-        // The dialogue scene is unloaded only after the next scene is made active, so there is
-        // always an active scene.
+        // The dialogue scene is unloaded only after the next scene is made active, or set to be
+        // made active once it loads, so there is always an active scene.
         SceneManager.UnloadSceneAsync("Dialogue");
 
         // The moving tutorial starts once, right after the opening tutorial dialogue ends.
@@ -468,7 +484,7 @@ public static class GameManager
         actualFightId = fightId;
         actualFightIsFromEvent = fromEvent;
         SceneManager.LoadScene("Fights", LoadSceneMode.Additive);
-        SceneManager.SetActiveScene(SceneManager.GetSceneByName("Fights"));
+        SetActiveSceneOnLoad("Fights");
     }
 
     public static void OpenTrader(string traderId)
@@ -477,7 +493,7 @@ public static class GameManager
         actualTraderId = traderId;
         actualInventoryMode = 4;
         SceneManager.LoadScene("Inventory", LoadSceneMode.Additive);
-        SceneManager.SetActiveScene(SceneManager.GetSceneByName("Inventory"));
+        SetActiveSceneOnLoad("Inventory");
     }
 
     public static void EquipItem(Character character, Item item, string slot)
@@ -763,7 +779,7 @@ public static class GameManager
         actualMessageBox = boxId;
         actualMessageBoxString = boxTxt;
         SceneManager.LoadScene("MessageBox", LoadSceneMode.Additive);
-        SceneManager.SetActiveScene(SceneManager.GetSceneByName("MessageBox"));
+        SetActiveSceneOnLoad("MessageBox");
     }
 
     public static void ResolveMessageBox(int buttonResponse)
@@ -930,7 +946,7 @@ public static class GameManager
         {
             actualScene = "LoadSave";
             SceneManager.LoadScene("LoadSave", LoadSceneMode.Additive);
-            SceneManager.SetActiveScene(SceneManager.GetSceneByName("LoadSave"));
+            SetActiveSceneOnLoad("LoadSave");
         }
     }
 
@@ -943,7 +959,7 @@ public static class GameManager
         {
             actualScene = "LoadSave";
             SceneManager.LoadScene("LoadSave", LoadSceneMode.Additive);
-            SceneManager.SetActiveScene(SceneManager.GetSceneByName("LoadSave"));
+            SetActiveSceneOnLoad("LoadSave");
         }
     }
 

@@ -66,7 +66,7 @@ public class GameOverManager : MonoBehaviour
 		GameManager.actualScene = "LoadSave";
 		SceneManager.LoadScene("LoadSave", LoadSceneMode.Additive);
 		// The scene is loaded additively so this screen stays underneath the load panel.
-		SceneManager.SetActiveScene(SceneManager.GetSceneByName("LoadSave"));
+		GameManager.SetActiveSceneOnLoad("LoadSave");
 	}
 
 	public void SetTooltip(string tooltipId)

@@ -132,7 +132,7 @@ public class HuntScavengeManager : MonoBehaviour
                 GameManager.actualInventoryMode = mapPlace.areaType == "Scavenging" ? 2 : 1;
                 GameManager.actualScene = "Inventory";
                 SceneManager.LoadScene("Inventory", LoadSceneMode.Additive);
-                SceneManager.SetActiveScene(SceneManager.GetSceneByName("Inventory"));
+                GameManager.SetActiveSceneOnLoad("Inventory");
 
                 GameManager.mapManager.CreatePlaces(mapPlace.refNodeId);
             }

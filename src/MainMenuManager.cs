@@ -181,7 +181,7 @@ public class MainMenuManager : MonoBehaviour
         // Loaded additively so the menu stays loaded underneath; the scene is then made active by
         // name.
         SceneManager.LoadScene("CharacterCreation", LoadSceneMode.Additive);
-        SceneManager.SetActiveScene(SceneManager.GetSceneByName("CharacterCreation"));
+        GameManager.SetActiveSceneOnLoad("CharacterCreation");
     }
 
     //Permette di settare la difficoltà desiderata
@@ -212,7 +212,7 @@ public class MainMenuManager : MonoBehaviour
 
         GameManager.actualScene = "Options";
         SceneManager.LoadScene("Options", LoadSceneMode.Additive);
-        SceneManager.SetActiveScene(SceneManager.GetSceneByName("Options"));
+        GameManager.SetActiveSceneOnLoad("Options");
     }
     
     public void ToggleMenuMusic()
@@ -253,7 +253,7 @@ public class MainMenuManager : MonoBehaviour
         GameManager.actualScene = "LoadSave";
         GameManager.mainMenuManager.mainButtons.SetActive(false);
         SceneManager.LoadScene("LoadSave", LoadSceneMode.Additive);
-        SceneManager.SetActiveScene(SceneManager.GetSceneByName("LoadSave"));
+        GameManager.SetActiveSceneOnLoad("LoadSave");
     }
 
     public void OpenDifficulty()

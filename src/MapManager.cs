@@ -199,19 +199,19 @@ public class MapManager : MonoBehaviour {
 			// Each overlay is loaded additively so the map stays loaded underneath, then made the
 			// active scene. actualScene is set first so the hotkeys stop while the overlay is
 			// open.
-			SceneManager.SetActiveScene(SceneManager.GetSceneByName("Inventory"));
+			GameManager.SetActiveSceneOnLoad("Inventory");
 			HideTooltip();
 
 		} else if (Input.GetKeyDown(KeyCode.C) && GameManager.actualScene == "MainGame" && !activeConsole) {
 			GameManager.actualScene = "CharacterCreation";
 			SceneManager.LoadScene("CharacterCreation", LoadSceneMode.Additive);
-			SceneManager.SetActiveScene(SceneManager.GetSceneByName("CharacterCreation"));
+			GameManager.SetActiveSceneOnLoad("CharacterCreation");
 			HideTooltip();
 
 		} else if (Input.GetKeyDown(KeyCode.J) && GameManager.actualScene == "MainGame" && !activeConsole) {
 			GameManager.actualScene = "Diary";
 			SceneManager.LoadScene("Diary", LoadSceneMode.Additive);
-			SceneManager.SetActiveScene(SceneManager.GetSceneByName("Diary"));
+			GameManager.SetActiveSceneOnLoad("Diary");
 			HideTooltip();
 		}
 
@@ -459,11 +459,11 @@ public class MapManager : MonoBehaviour {
 			if (actualPlace.areaType == "Hunting" || actualPlace.areaType == "Scavenging") {
 				GameManager.actualScene = "HuntingScavenging";
 				SceneManager.LoadScene("HuntingScavenging", LoadSceneMode.Additive);
-				SceneManager.SetActiveScene(SceneManager.GetSceneByName("HuntingScavenging"));
+				GameManager.SetActiveSceneOnLoad("HuntingScavenging");
 			} else if (actualPlace.areaType == "Settlement") {
 				GameManager.actualScene = "SettlementsPanels";
 				SceneManager.LoadScene("SettlementsPanels", LoadSceneMode.Additive);
-				SceneManager.SetActiveScene(SceneManager.GetSceneByName("SettlementsPanels"));
+				GameManager.SetActiveSceneOnLoad("SettlementsPanels");
 			}
 		}
 	}
@@ -792,7 +792,7 @@ public class MapManager : MonoBehaviour {
 		GameManager.inGame = true;
 		GameManager.actualScene = "Options";
 		SceneManager.LoadScene("Options", LoadSceneMode.Additive);
-		SceneManager.SetActiveScene(SceneManager.GetSceneByName("Options"));
+		GameManager.SetActiveSceneOnLoad("Options");
 	}
 
 	public void GoToMainMenu(bool ignoreWarning) {

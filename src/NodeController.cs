@@ -67,7 +67,7 @@ public class NodeController : MonoBehaviour {
                         GameManager.actualScene = "GameOver";
 
                         SceneManager.LoadScene("GameOver", LoadSceneMode.Additive);
-                        SceneManager.SetActiveScene(SceneManager.GetSceneByName("GameOver"));
+                        GameManager.SetActiveSceneOnLoad("GameOver");
 
                         return;
                     }

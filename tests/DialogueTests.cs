@@ -28,8 +28,8 @@ public class DialogueTests : GameTest
         GameManager.SetLanguage(1);
         DialogueManager.AddConversation("IT/Events/Greeting");
         GameManager.StartDialogue("Events/Greeting", 0);
-        Assert.Equal("Dialogue", SceneManager.GetActiveScene().name);
         Host.Frame();
+        Assert.Equal("Dialogue", SceneManager.GetActiveScene().name);
         Assert.Equal("IT/Events/Greeting", DialogueManager.lastConversationStarted);
         Assert.True(Df.dialogueUI.activeSelf);
         Assert.False(Df.eventUI.activeSelf);
@@ -104,7 +104,7 @@ public class DialogueTests : GameTest
         Assert.Equal("EN/Events/Raiders Ambush", DialogueManager.lastConversationStarted);
         Assert.Equal(1, GameManager.actualDialogueType);
         DialogueManager.StopConversation();
-        Host.Frame();
+        Host.Frames(2);
         Assert.Equal("Inventory", SceneManager.GetActiveScene().name);
         Assert.Equal(2, GameManager.actualInventoryMode);
     }

@@ -349,7 +349,7 @@ public abstract class GameTest : IDisposable
         Assert.True(DialogueManager.IsConversationActive);
         if (script != null) script();
         DialogueManager.StopConversation();
-        Host.Frame();
+        Host.Frames(2);
     }
 
     /// <summary>

@@ -113,6 +113,7 @@ public class MapTests : GameTest
 
     private static void BackToMap()
     {
+        Host.Frame();
         foreach (string scene in Host.LoadedScenes.Where(s => s != "MainGame").ToList()) SceneManager.UnloadSceneAsync(scene);
         SceneManager.SetActiveScene(SceneManager.GetSceneByName("MainGame"));
         GameManager.actualScene = "MainGame";
@@ -120,6 +121,7 @@ public class MapTests : GameTest
 
     private static void Opened(string scene)
     {
+        Host.Frame();
         Assert.Equal(scene, SceneManager.GetActiveScene().name);
         Assert.Equal(scene, GameManager.actualScene);
         BackToMap();
@@ -160,6 +162,7 @@ public class MapTests : GameTest
         Opened("Diary");
         card.OpenSkills();
         Opened("CharacterCreation");
+        DialogueManager.AddConversation("EN/Party/Jerome");
         GameManager.characters.Single(c => c.id == "Jerome").characterMapObj.GetComponent<CharacterMapController>().OpenPersonalDialogue();
         Assert.Equal("Party/Jerome", GameManager.actualDialogue);
         Opened("Dialogue");
@@ -305,8 +308,8 @@ public class MapTests : GameTest
         SetDanger(ruins, 3);
         GameManager.actualScene = "HuntingScavenging";
         SceneManager.LoadScene("HuntingScavenging", LoadSceneMode.Additive);
-        SceneManager.SetActiveScene(SceneManager.GetSceneByName("HuntingScavenging"));
         Host.Frame();
+        SceneManager.SetActiveScene(SceneManager.GetSceneByName("HuntingScavenging"));
         SetRolls(99, 3, 0);
         GameManager.huntScavengeManager.StartPlace();
         Assert.Equal(3, ruins.thresholdDanger);
@@ -317,8 +320,8 @@ public class MapTests : GameTest
         // Escape closes the panel.
         GameManager.actualScene = "HuntingScavenging";
         SceneManager.LoadScene("HuntingScavenging", LoadSceneMode.Additive);
-        SceneManager.SetActiveScene(SceneManager.GetSceneByName("HuntingScavenging"));
         Host.Frame();
+        SceneManager.SetActiveScene(SceneManager.GetSceneByName("HuntingScavenging"));
         Host.Press(KeyCode.Escape);
         Host.Frame();
         Assert.Equal("MainGame", SceneManager.GetActiveScene().name);
@@ -410,8 +413,8 @@ public class MapTests : GameTest
         Assert.Equal(1, Map.actualPlace.hiddenPlace);
 
         Place("place_ammo_nation").SelectPlace();
-        Assert.Equal("SettlementsPanels", SceneManager.GetActiveScene().name);
         Host.Frame();
+        Assert.Equal("SettlementsPanels", SceneManager.GetActiveScene().name);
         SettlementsManager sm = Object.FindObjectOfType<SettlementsManager>();
         Assert.True(sm.ammoNationCanvas.activeSelf);
         Assert.False(sm.junkyardCanvas.activeSelf);
@@ -474,6 +477,7 @@ public class MapTests : GameTest
     {
         NewGame();
         Map.GoToMainMenu(false);
+        Host.Frame();
         Assert.Equal("box_exitNoSaveGame", GameManager.actualMessageBox);
         Assert.Equal("MessageBox", SceneManager.GetActiveScene().name);
         GameManager.ResolveMessageBox(0);

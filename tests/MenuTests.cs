@@ -42,6 +42,7 @@ public class MenuTests : GameTest
 
         // An unknown box only closes.
         GameManager.ShowMessageBox("box_unknown", "string_nowhere");
+        Host.Frame();
         GameManager.ResolveMessageBox(1);
         Assert.Equal(string.Empty, GameManager.actualMessageBox);
 
@@ -54,6 +55,7 @@ public class MenuTests : GameTest
         Assert.Same(GameManager.lootPackagesSur, GameManager.lootPackages);
         Assert.Same(GameManager.enemiesSur, GameManager.enemies);
         Assert.True(GameManager.newCharacterCreation);
+        Host.Frame();
         Assert.Equal("CharacterCreation", SceneManager.GetActiveScene().name);
         Assert.Contains("MainMenu", Host.LoadedScenes);
     }
@@ -88,8 +90,8 @@ public class MenuTests : GameTest
         Assert.Same(cc.fText, cc.genderButton.GetComponent<Image>().sprite);
 
         cc.StartGameCommand(false);
-        Assert.Equal("MessageBox", SceneManager.GetActiveScene().name);
         Host.Frame();
+        Assert.Equal("MessageBox", SceneManager.GetActiveScene().name);
         Assert.Equal(GameManager.GetLocalizedString("string_messageBox_pointsAvailable"), Object.FindObjectOfType<MessageBoxManager>().txtObj.GetComponent<Text>().text);
         Object.FindObjectOfType<MessageBoxManager>().ButtonPressed(0);
         Assert.Equal("CharacterCreation", SceneManager.GetActiveScene().name);
@@ -98,6 +100,7 @@ public class MenuTests : GameTest
         OnScene("CutScene", FillCutScene);
         OnScene("MainGame", FillMapCamera);
         cc.StartGameCommand(false);
+        Host.Frame();
         GameManager.ResolveMessageBox(1);
         Character player = GameManager.characters.Single(c => c.isPlayer);
         Assert.Equal(GameManager.characterCreationBaseHp + 2 * GameManager.characterCreationHpPerLevel, player.hp);
@@ -116,6 +119,7 @@ public class MenuTests : GameTest
         cutScene.NextScene("nextScene_intro2ndRow");
         Assert.True(cutScene.button2.activeSelf);
         cutScene.NextScene("nextScene_mainGame");
+        Host.Frame();
         Assert.Contains("MainGame", Host.LoadedScenes);
         Assert.DoesNotContain("CutScene", Host.LoadedScenes);
         Assert.Equal("Dialogue", SceneManager.GetActiveScene().name);
@@ -138,9 +142,9 @@ public class MenuTests : GameTest
 
         GameManager.actualScene = "MainGame";
         SceneManager.LoadScene("CharacterCreation", LoadSceneMode.Additive);
-        SceneManager.SetActiveScene(SceneManager.GetSceneByName("CharacterCreation"));
         GameManager.actualScene = "CharacterCreation";
         Host.Frame();
+        SceneManager.SetActiveScene(SceneManager.GetSceneByName("CharacterCreation"));
         cc = GameManager.characterCreationManager;
         Assert.Equal(left, cc.availablePoints);
         Assert.False(cc.genderButton.GetComponent<Button>().interactable);

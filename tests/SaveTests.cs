@@ -178,6 +178,7 @@ public class SaveTests : GameTest
         // The loaded game is no longer over: a load asks again, and no leaves the panel to Escape.
         OpenLoadSave(false);
         Row(1).OnClick();
+        Host.Frame();
         Assert.Equal("box_overwriteGame", GameManager.actualMessageBox);
         GameManager.ResolveMessageBox(0);
         Host.Press(KeyCode.Escape);
@@ -187,9 +188,9 @@ public class SaveTests : GameTest
         Talk("Events/Last Breath", () => Lua.Call("GameOver"), false);
         Host.Frame();
         GameManager.gameOverManager.OpenLoadPanel();
-        Assert.Equal("LoadSave", SceneManager.GetActiveScene().name);
         Assert.False(GameManager.saving);
         Host.Frame();
+        Assert.Equal("LoadSave", SceneManager.GetActiveScene().name);
         Assert.True(GameManager.loadSaveManager.slot1.activeSelf);
         GameManager.gameOverManager.GoToMainMenu();
         Host.Frame();

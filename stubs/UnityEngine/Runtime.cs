@@ -333,21 +333,11 @@ namespace UnityEngine
         internal string sceneName;
         internal SceneManagement.LoadSceneMode mode;
         private bool allow = true;
-        internal bool isDone;
 
-        public bool allowSceneActivation
-        {
-            get { return allow; }
-            set
-            {
-                allow = value;
-                if (value && !isDone && sceneName != null) Activate();
-            }
-        }
+        public bool allowSceneActivation { get { return allow; } set { allow = value; } }
 
         internal void Activate()
         {
-            isDone = true;
             Engine.pendingLoads.Remove(this);
             Engine.Load(sceneName, mode);
         }

@@ -38,15 +38,10 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(int sceneBuildIndex) { LoadScene(Engine.buildScenes[sceneBuildIndex], LoadSceneMode.Single); }
 
         /// <summary>
-        /// A single load replaces the scenes at the start of the next frame, as in the engine, so
-        /// the rest of the calling code still runs in the old scenes. An additive load completes at
-        /// once, so that SetActiveScene right after it finds the scene.
+        /// The load completes at the start of the next frame, as in the engine, so the rest of the
+        /// calling code still runs in the old scenes and the new one is not loaded yet.
         /// </summary>
-        public static void LoadScene(string sceneName, LoadSceneMode mode)
-        {
-            if (mode == LoadSceneMode.Single) LoadSceneAsync(sceneName, mode);
-            else Engine.Load(sceneName, mode);
-        }
+        public static void LoadScene(string sceneName, LoadSceneMode mode) { LoadSceneAsync(sceneName, mode); }
 
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
@@ -66,7 +61,7 @@ namespace UnityEngine.SceneManagement
             Engine.SceneData scene = Engine.Find(sceneName);
             if (scene == null) return null;
             Engine.Unload(scene);
-            return new AsyncOperation { isDone = true };
+            return new AsyncOperation();
         }
     }
 }
