@@ -622,6 +622,7 @@ public class MapManager : MonoBehaviour {
 		GameManager.startMapLoadGame = false;
 
 		var data = PlayerGameSaving.LoadFromFile(GameManager.startMapLoadSlot);
+		if (data == null) return;
 
 		GameManager.isTutorialActive = data.isTutorialActive;
 		GameManager.lastSaveSlot = data.lastSaveSlot;

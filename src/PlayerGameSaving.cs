@@ -155,15 +155,15 @@ public class PlayerGameSaving
 				rProfile.traders = GameManager.traders;
 				rProfile.casualEvents = GameManager.casualEvents;
 				rProfile.craftingCombinations = GameManager.craftingCombinations;
-				// Any serialization error is logged and gives an empty string, which SaveToFile
-				// then writes, so a failed save leaves an empty slot file and still returns true.
+				// Any serialization error is logged and thrown on, so SaveToFile writes nothing
+				// and returns false.
 				s_rSerializer.Serialize(rWriter, rProfile);
 				return rWriter.ToString();
 			}
 			catch(Exception rException)
 			{			
 				Debug.LogError(rException.Message);
-				return string.Empty;
+				throw;
 			}
 		}
 	}
@@ -206,10 +206,13 @@ public class PlayerGameSaving
 			//Decrypt using string based on UniqueID of device
 			return LoadFromString(GALRINIA_Cypher.Decrypt(File.ReadAllText(Path.Combine(Application.persistentDataPath, sFilename)),SystemInfo.deviceUniqueIdentifier));
 		}
+		catch(FileNotFoundException)
+		{
+			return null;
+		}
 		catch(Exception)
 		{
-			// If decryption fails, the content is read as plain XML; a missing file throws again
-			// here and is not caught.
+			// If decryption fails, the content is read as plain XML.
 			return LoadFromString(File.ReadAllText(Path.Combine(Application.persistentDataPath, sFilename)));
 		}
 		

@@ -93,7 +93,7 @@ public class PlayerProfile
 			try
 			{
 				// The GameManager slot arrays need at least 7 entries; a shorter array throws, is
-				// caught, and gives an empty string.
+				// logged and thrown on.
 				rProfile.slot1 = GameManager.slots[0];
 				rProfile.slot2 = GameManager.slots[1];
 				rProfile.slot3 = GameManager.slots[2];
@@ -121,7 +121,7 @@ public class PlayerProfile
 			catch(Exception rException)
 			{			
 				Debug.LogError(rException.Message);
-				return string.Empty;
+				throw;
 			}
 		}
 	}
@@ -143,7 +143,7 @@ public class PlayerProfile
 	{
 		try
 		{
-			// A failed serialization still writes the empty string and returns true.
+			// A failed serialization writes nothing and returns false.
 			File.WriteAllText(Path.Combine(Application.persistentDataPath, "profile.dat"), SaveToString(rProfile));
 			return true;
 		}

@@ -108,10 +108,12 @@ public class SaveTests : GameTest
         // Deleting asks; yes hides the slot.
         OpenLoadSave(false);
         Row(3).OnDelete();
+        Host.Frame();
         Assert.Equal("box_deleteSaveSlot", GameManager.actualMessageBox);
         GameManager.ResolveMessageBox(0);
         Assert.True(GameManager.slots[2]);
         Row(3).OnDelete();
+        Host.Frame();
         GameManager.ResolveMessageBox(1);
         Assert.False(GameManager.slots[2]);
         Assert.False(Row(3).gameObject.activeSelf);
@@ -195,5 +197,18 @@ public class SaveTests : GameTest
         GameManager.gameOverManager.GoToMainMenu();
         Host.Frame();
         Assert.Equal(new[] { "MainMenu" }, Host.LoadedScenes);
+    }
+
+    [Fact]
+    public void AGameOverWithNoSaveStartsTheMapAfresh()
+    {
+        NewGame();
+        OnScene("GameOver", FillGameOver);
+        Talk("Events/Last Breath", () => Lua.Call("GameOver"), false);
+        Host.Frame();
+        GameManager.gameOverManager.OpenLastSave();
+        Host.Frame();
+        Assert.Equal(new[] { "MainGame" }, Host.LoadedScenes);
+        Assert.Equal(GameManager.startTutorialNode, GameManager.mapManager.actualNode.id);
     }
 }
