@@ -334,7 +334,8 @@ public class DialogueFunctions : MonoBehaviour
 		MapPlace place = GameManager.mapManager.actualPlace;
 		place.unlockLootPackagesChance = true;
 		int indexRndList = Utilities.rnd.Next(0, place.lootPackagesChance.Count);
-		place.chanceLoot.AddRange(GameManager.UnfoldLoot(place.lootPackagesChance[indexRndList], true));
+		if (place.lootPackagesChance.Count > 0)
+			place.chanceLoot.AddRange(GameManager.UnfoldLoot(place.lootPackagesChance[indexRndList], true));
 		List<object> list = new List<object>();
 
 		foreach(Item loot in place.chanceLoot)

@@ -1208,8 +1208,8 @@ public class FightsManager : MonoBehaviour {
                                     if(activate)
                                     {
                                         // Example: 3 damage against erosion -5 zeroes the damage
-                                        // and leaves modifierValue at -8 on activation.
-                                        effect.modifierValue = effect.modifierValue - calculatedDamages;
+                                        // and leaves modifierValue at -2 on activation.
+                                        effect.modifierValue = Mathf.Sign(effect.modifierValue) * (modifierValue - calculatedDamages);
                                     }
                                     calculatedDamages = 0;
                                 }
@@ -1284,7 +1284,7 @@ public class FightsManager : MonoBehaviour {
                                 {
                                     if(activate)
                                     {
-                                        effect.modifierValue = effect.modifierValue - calculatedDamages;
+                                        effect.modifierValue = Mathf.Sign(effect.modifierValue) * (modifierValue - calculatedDamages);
                                     }
                                     calculatedDamages = 0;
                                 }

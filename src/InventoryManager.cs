@@ -416,8 +416,8 @@ public class InventoryManager : MonoBehaviour
 			MapPlace mp = GameManager.mapManager.actualPlace;
 
 			// Controlla se è stata una caccia/raccolta con quest di destinazione
-			if (GameManager.actualInventoryMode == (int)InventoryModes.Hunting ||
-			    GameManager.actualInventoryMode == (int)InventoryModes.Scavenging && mp != null && mp.questTarget)
+			if ((GameManager.actualInventoryMode == (int)InventoryModes.Hunting ||
+			    GameManager.actualInventoryMode == (int)InventoryModes.Scavenging) && mp != null && mp.questTarget)
 			{
 				// Controlla se questa è la destinazione di una quest
 				Quest qt = GameManager.quests.Where(x => x.currentPhase != null && x.currentPhase.phaseTarget == mp.refNodeId && x.currentPhase.phaseTargetPlace == mp.id).FirstOrDefault();
@@ -1347,8 +1347,8 @@ public class InventoryManager : MonoBehaviour
             {
 				Item ts = actualTrader.Store.Where(x => x.id == item.id).FirstOrDefault();
                 
-                // A sold item the trader never stocked gets a fresh clone with its quantity taken
-                // from the catalogue. One unit is then added for each sold entry.
+                // A sold item the trader never stocked gets a fresh clone, which Clone leaves with
+                // no units. One unit is then added for each sold entry.
                 if (ts == null)
                 {
                     ts = GameManager.items.Where(x => x.id == item.id).FirstOrDefault().Clone();
@@ -1416,9 +1416,9 @@ public class InventoryManager : MonoBehaviour
         {
             GameObject go = Instantiate(actionPrefab, actionsContainer.transform);
             go.transform.localScale = actionsContainer.transform.localScale;
-            // Slots at or beyond the skill level show the miss malus. Level 2 of 5 gives 2 empty
-            // slots followed by 3 malus icons.
-            if (skill.skillLevel <= i)
+            // Slots at or beyond the skill level show the miss malus, all of them for a missing
+            // skill. Level 2 of 5 gives 2 empty slots followed by 3 malus icons.
+            if (skill == null || skill.skillLevel <= i)
             {
                 go.GetComponent<RawImage>().texture = ca.icon;
                 go.GetComponent<ActionController>().action = ca;

@@ -900,14 +900,14 @@ public class MapManager : MonoBehaviour {
 		} else if (text.ToLower().StartsWith("addpartymember ")) {
 			var who = parms[1];
 
-			if (!GameManager.characters.Where(x => x.id == who).FirstOrDefault().isPresent) {
+			if (GameManager.characters.Any(x => x.id == who && !x.isPresent)) {
 				GameManager.characters.Where(x => x.id == who).FirstOrDefault().isPresent = true;
 				GameManager.refreshCharacters = true;
 			}
 		} else if (text.ToLower().StartsWith("removepartymember ")) {
 			var who = parms[1];
 
-			if (GameManager.characters.Where(x => x.id == who).FirstOrDefault().isPresent) {
+			if (GameManager.characters.Any(x => x.id == who && x.isPresent)) {
 				GameManager.characters.Where(x => x.id == who).FirstOrDefault().isPresent = false;
 				GameManager.refreshCharacters = true;
 			}
@@ -976,7 +976,7 @@ public class MapManager : MonoBehaviour {
 
 			// The named id is only a guard. When that character is absent, six fixed companions
 			// are all added.
-			if (!GameManager.characters.Where(x => x.id == who).FirstOrDefault().isPresent) {
+			if (GameManager.characters.Any(x => x.id == who && !x.isPresent)) {
 
 				GameManager.characters.Where(x => x.id == "April")
 					.FirstOrDefault()

@@ -160,8 +160,7 @@ public class ParticleCombatDamageEffect : MonoBehaviour
             Instantiate(explosion, pos1, enemyArea.rotation);
             foreach (GameObject e in enemy)
             {
-                // No angle is set here, so these hits use the rotation left by the last call that
-                // set rot.
+                rot.eulerAngles = new Vector3(0, -90, 0);
                 Instantiate(multishot, e.transform.position, rot);
             }
             TakeDamage((int)damage, enemyArea);
@@ -172,6 +171,7 @@ public class ParticleCombatDamageEffect : MonoBehaviour
             Instantiate(explosion, pos1, allyArea.rotation);
             foreach (GameObject a in allies)
             {
+                rot.eulerAngles = new Vector3(0, 90, 0);
                 Instantiate(multishot, a.transform.position, rot);
             }
             TakeDamage((int)damage, allyArea);
@@ -188,6 +188,7 @@ public class ParticleCombatDamageEffect : MonoBehaviour
             Instantiate(volley, pos1, enemyArea.rotation);
             foreach (GameObject e in enemy)
             {
+                rot.eulerAngles = new Vector3(0, -90, 0);
                 Instantiate(multishot, e.transform.position, rot);
             }
             TakeDamage((int)damage, enemyArea);
@@ -198,6 +199,7 @@ public class ParticleCombatDamageEffect : MonoBehaviour
             Instantiate(volleyNemica, pos1, allyArea.rotation);
             foreach (GameObject a in allies)
             {
+                rot.eulerAngles = new Vector3(0, 90, 0);
                 Instantiate(multishot, a.transform.position, rot);
             }
             TakeDamage((int)damage, allyArea);

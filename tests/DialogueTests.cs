@@ -142,6 +142,11 @@ public class DialogueTests : GameTest
             Lua.Call("AddOpportunityLoot");
             Assert.True(map.actualPlace.unlockLootPackagesChance);
             Assert.Equal("SmokeGrenade", map.actualPlace.chanceLoot.Single().id);
+            map.actualPlace = map.actualNode.MapPlaces.Single(p => p.id == "place_forest");
+            Lua.Call("AddOpportunityLoot");
+            Assert.True(map.actualPlace.unlockLootPackagesChance);
+            Assert.Empty(map.actualPlace.chanceLoot);
+            map.actualPlace = map.actualNode.MapPlaces.Single(p => p.id == "place_ruins");
             Lua.Call("AddExp", "5");
             Lua.Call("AddExp", "lots");
             Assert.Equal(points + 5, player.totalAvailablePoints);

@@ -194,6 +194,15 @@ public class FightsTests : GameTest
         UntilPlayersTurnOrEnd();
         Assert.Empty(Private<List<PlayCardEffect>>("alliesActiveEffects"));
         Assert.Equal(7f, hp - Private<float>("actualAlliesHPValue"));
+        // An erosion shield kept as a negative value absorbs the bites and shrinks toward 0.
+        PlayCardEffect shield = new PlayCardEffect { effectTarget = "Allies", objectModified = "Melee", modifierDirection = "Suffered", modifierType = "ErosionValue", modifierValue = -90, duration = 3 };
+        Private<List<PlayCardEffect>>("alliesActiveEffects").Add(shield);
+        hp = Private<float>("actualAlliesHPValue");
+        Fight.EndTurn();
+        SetRolls(1, 1, 1, 1);
+        UntilPlayersTurnOrEnd();
+        Assert.Equal(hp, Private<float>("actualAlliesHPValue"));
+        Assert.InRange(shield.modifierValue, -89f, -1f);
         // A scream made seconds after its prefab lives until its particle ends.
         Host.Frames(90);
         Fight.ShowEffect(new PlayCard { visualEffect = "MoralDamage" }, 0, 0, 4);

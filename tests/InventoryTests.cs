@@ -199,6 +199,7 @@ public class InventoryTests : GameTest
 
         // Closing with loot left asks; no stays.
         Inv.CloseScene(true);
+        Host.Frame();
         Assert.Equal("box_lootAvailable", GameManager.actualMessageBox);
         GameManager.ResolveMessageBox(0);
         Assert.Equal("Inventory", SceneManager.GetActiveScene().name);
@@ -238,9 +239,10 @@ public class InventoryTests : GameTest
         Assert.False(Inv.buttonTakeAll.GetComponent<Button>().interactable);
 
         Inv.CloseScene(true);
+        Host.Frame();
         GameManager.ResolveMessageBox(1);
         Assert.Equal("MainGame", SceneManager.GetActiveScene().name);
-        Assert.Null(GameManager.mapManager.actualPlace);
+        Assert.Equal("place_forest", GameManager.mapManager.actualPlace.id);
     }
 
     [Fact]
@@ -288,6 +290,7 @@ public class InventoryTests : GameTest
         Assert.Equal(2, trader.Store.Single(i => i.id == "item_cloth").quantity);
         Assert.Equal(0, Qty("item_knife"));
         Inv.CloseScene(true);
+        Host.Frame();
         Assert.Equal("box_tradeAvailable", GameManager.actualMessageBox);
         GameManager.ResolveMessageBox(1);
         Assert.Equal(3, trader.Store.Single(i => i.id == "item_cloth").quantity);

@@ -484,6 +484,7 @@ public class MapTests : GameTest
         Assert.Equal("MainGame", SceneManager.GetActiveScene().name);
         Assert.DoesNotContain("MessageBox", Host.LoadedScenes);
         Map.GoToMainMenu(false);
+        Host.Frame();
         OnScene("MainMenu", FillMainMenu);
         GameManager.ResolveMessageBox(1);
         Assert.False(GameManager.inGame);

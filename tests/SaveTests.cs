@@ -63,10 +63,12 @@ public class SaveTests : GameTest
         OpenLoadSave(true);
         Assert.True(Row(3).buttonDelete.activeSelf);
         Row(3).OnClick();
+        Host.Frame();
         Assert.Equal("box_overwriteSave", GameManager.actualMessageBox);
         GameManager.ResolveMessageBox(0);
         Assert.Equal("LoadSave", SceneManager.GetActiveScene().name);
         Row(3).OnClick();
+        Host.Frame();
         GameManager.ResolveMessageBox(1);
         Assert.DoesNotContain("LoadSave", Host.LoadedScenes);
         Host.Frame();
@@ -79,11 +81,13 @@ public class SaveTests : GameTest
         Assert.True(Row(3).gameObject.activeSelf);
         Assert.False(Row(2).gameObject.activeSelf);
         Row(3).OnClick();
+        Host.Frame();
         Assert.Equal("box_overwriteGame", GameManager.actualMessageBox);
         GameManager.ResolveMessageBox(0);
         Assert.Equal("LoadSave", SceneManager.GetActiveScene().name);
         Assert.Equal("LoadSave", GameManager.actualScene);
         Row(3).OnClick();
+        Host.Frame();
         GameManager.ResolveMessageBox(1);
         Host.Frame();
         Assert.Equal(new[] { "MainGame" }, Host.LoadedScenes);
