@@ -39,6 +39,7 @@ public class OptionsTests : GameTest
         OnScene("Options", FillOptions);
         menu.OpenOptions();
         Host.Frame();
+        Assert.Equal("Options", SceneManager.GetActiveScene().name);
         OptionsManager om = GameManager.optionsManager;
         Assert.False(menu.mainButtons.activeSelf);
         Assert.Equal(1f, om.sliderVolume.value);

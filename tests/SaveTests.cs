@@ -137,7 +137,13 @@ public class SaveTests : GameTest
         Assert.Equal("Autosave", GameManager.slotsName[0]);
         File.WriteAllText(file, GALRINIA_Cypher.Encrypt(File.ReadAllText(file), SystemInfo.deviceUniqueIdentifier));
         GameManager.AddItemToInventory("item_scrap", 4);
-        GameManager.LoadSlot(1, true);
+        // Loaded from the menu's load panel.
+        OnScene("LoadSave", FillLoadSave);
+        StartMenu();
+        GameManager.mainMenuManager.OpenLoadPanel();
+        Host.Frame();
+        Assert.Equal("LoadSave", SceneManager.GetActiveScene().name);
+        Row(1).OnClick();
         Host.Frame();
         Assert.Equal(2, GameManager.GetItemQuantity("item_scrap"));
         Assert.Empty(Host.Errors);
