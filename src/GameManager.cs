@@ -985,7 +985,8 @@ public static class GameManager
         {
             lastSaveSlot = slot;
             PlayerGameSaving pgs = new PlayerGameSaving();
-            PlayerGameSaving.SaveToFile(pgs, slot);
+            // A save that could not be written leaves the slot as it was.
+            if (!PlayerGameSaving.SaveToFile(pgs, slot)) return;
 
             slots[slot - 1] = true;
             // Slot 3 gets the name "Save 2", because the shown number is slot - 1. Autosaves
