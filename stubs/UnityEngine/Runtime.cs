@@ -332,9 +332,7 @@ namespace UnityEngine
     {
         internal string sceneName;
         internal SceneManagement.LoadSceneMode mode;
-        private bool allow = true;
-
-        public bool allowSceneActivation { get { return allow; } set { allow = value; } }
+        public bool allowSceneActivation { get; set; } = true;
 
         internal void Activate()
         {
