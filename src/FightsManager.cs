@@ -169,7 +169,7 @@ public class FightsManager : MonoBehaviour {
         if (GameManager.tutorialFights)
         {
             GameManager.tutorialFights = false;
-            GameManager.StartDialogue("Tutorial/Fights", 3);
+            GameManager.StartDialogue("Tutorial/Fights", (int)DialoguePosition.Tutorial);
         }
 
         winFadeSpeed = 1;
@@ -409,8 +409,8 @@ public class FightsManager : MonoBehaviour {
             // Armor adds its bonus to both current and total party HP.
             if (armor != null)
             {
-                actualHp += Convert.ToInt32(armor.bonusHP);
-                hp += Convert.ToInt32(armor.bonusHP);
+                actualHp += armor.bonusHP;
+                hp += armor.bonusHP;
             }
 
             //Deseleziona tutte le armi se non ve ne sono
@@ -856,11 +856,11 @@ public class FightsManager : MonoBehaviour {
             //Esegue la selezione
             if (seekingActions.Count > 0)
             {
-                var actMethod = seekingActions[0];
+                var actionName = seekingActions[0];
                 // Finds the UI card by action name so SelectAction moves it exactly as a player
                 // click would.
-                var silh = actionsList.Where(g => g.GetComponent<ActionController>().action.actionName == actMethod).FirstOrDefault();
-                SelectAction(silh, false, enemyTurnDeck, enemySelectedDeck);
+                var actionObject = actionsList.Where(g => g.GetComponent<ActionController>().action.actionName == actionName).FirstOrDefault();
+                SelectAction(actionObject, false, enemyTurnDeck, enemySelectedDeck);
                 seekingActions.RemoveAt(0);
                 if (seekingActions.Count == 0)
                 {
@@ -923,7 +923,6 @@ public class FightsManager : MonoBehaviour {
             inFightIA = false;
             timerIA = 0;
             seekingActions.Clear();
-            seekingActions.Clear();
             enemyTurnDeck.Clear();
             enemySelectedDeck.Clear();
 
@@ -984,19 +983,19 @@ public class FightsManager : MonoBehaviour {
         activeButtons = false;
         UpdateCounters();
 
-        foreach (var ass in item.Actions)
+        foreach (var itemAction in item.Actions)
         {
             //Crea i nuovi elementi
             var go = Instantiate(actionPrefab, availableActionsArea.transform);
             go.transform.localScale = availableActionsArea.transform.localScale;
             actionsList.Add(go);
-            go.GetComponent<RawImage>().texture = ass.icon;
-            go.GetComponent<ActionController>().action = ass;
+            go.GetComponent<RawImage>().texture = itemAction.icon;
+            go.GetComponent<ActionController>().action = itemAction;
             go.GetComponent<Button>().interactable = true;
             go.GetComponent<Animator>().enabled = true;
 
             //Imposta il mazzo del giocatore
-            turnDeck.Add(ass);
+            turnDeck.Add(itemAction);
         }
 
         //Aggiorna la carta visualizzata
@@ -1560,7 +1559,7 @@ public class FightsManager : MonoBehaviour {
         newTooltip.GetComponent<TooltipController>().tooltipCanvas = tooltipParent;
         // The returned value is the delay before the tooltip appears; ShowTooltip makes it visible
         // when the timer runs out.
-        var timeTooltip = item != null ? newTooltip.GetComponent<TooltipController>().CreateTooltip(tooltipId, item, 10, 10, (CraftingCombination)null) : newTooltip.GetComponent<TooltipController>().CreateTooltip(tooltipId);
+        var timeTooltip = item != null ? newTooltip.GetComponent<TooltipController>().CreateTooltip(tooltipId, item, 10, 10, null) : newTooltip.GetComponent<TooltipController>().CreateTooltip(tooltipId);
         newTooltip.GetComponent<TooltipController>().Update();
         actualTooltip = newTooltip;
         timerTooltip = timeTooltip;
@@ -1639,7 +1638,7 @@ public class FightsManager : MonoBehaviour {
     //Termina il fight quando si vince
     public void WinFightEnd()
     {
-        GameManager.actualInventoryMode = 3;
+        GameManager.actualInventoryMode = (int)InventoryModes.FightEnd;
 
         // Party HP is passed to GameManager so the loot scene can read it after this scene closes.
         GameManager.totalAlliesHPValue = totalAlliesHPValue;
@@ -1663,7 +1662,7 @@ public class FightsManager : MonoBehaviour {
     {
         if (!string.IsNullOrEmpty(enemy.endFightLoseDialogue))
         {
-            GameManager.StartDialogue(enemy.endFightLoseDialogue, 0);
+            GameManager.StartDialogue(enemy.endFightLoseDialogue, (int)DialoguePosition.Full);
         }
         else
         {

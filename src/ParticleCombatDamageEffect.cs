@@ -102,7 +102,7 @@ public class ParticleCombatDamageEffect : MonoBehaviour
     /// </summary>
     public void Shoot(double damage)
     {
-        int max = Random.Range(0, enemy.Length);
+        int targetIndex = Random.Range(0, enemy.Length);
         if (playerTurn)
         {
             // rot is a shared field, so every method that uses it without setting it inherits
@@ -110,13 +110,13 @@ public class ParticleCombatDamageEffect : MonoBehaviour
             rot.eulerAngles = new Vector3(0, -90, 0);
             // The cast truncates toward zero: 7.9 shows as 7, -2.5 as -2.
             TakeDamage((int) damage, enemyArea);
-            Instantiate(shot, enemy[max].transform.position, rot);
+            Instantiate(shot, enemy[targetIndex].transform.position, rot);
         } else
         {
             rot.eulerAngles = new Vector3(0, 90, 0);
             TakeDamage((int)damage, allyArea);
-            int maxally = Random.Range(0, allies.Length);
-            Instantiate(shot, allies[maxally].transform.position, rot);
+            int allyIndex = Random.Range(0, allies.Length);
+            Instantiate(shot, allies[allyIndex].transform.position, rot);
         }
 
         GameManager.PlayClipOnCurrentScene(suoni[0]);
@@ -212,16 +212,16 @@ public class ParticleCombatDamageEffect : MonoBehaviour
     {
         if (playerTurn)
         {
-            int max = Random.Range(0, enemy.Length);
+            int targetIndex = Random.Range(0, enemy.Length);
             rot.eulerAngles = new Vector3(0, 0, 0);
-            Instantiate(arrow, enemy[max].transform.position, rot);
+            Instantiate(arrow, enemy[targetIndex].transform.position, rot);
             TakeDamage((int)damage, enemyArea);
         }
         else
         {
-            int max = Random.Range(0, allies.Length);
+            int targetIndex = Random.Range(0, allies.Length);
             rot.eulerAngles = new Vector3(0, 0, 0);
-            Instantiate(arrowEnemy, allies[max].transform.position, rot);
+            Instantiate(arrowEnemy, allies[targetIndex].transform.position, rot);
             TakeDamage((int)damage, allyArea);
         }
 
@@ -232,16 +232,16 @@ public class ParticleCombatDamageEffect : MonoBehaviour
     {
         if (playerTurn)
         {
-            int max = Random.Range(0, enemy.Length);
+            int targetIndex = Random.Range(0, enemy.Length);
             rot.eulerAngles = new Vector3(0, -90, 0);
-            Instantiate(melee, enemy[max].transform.position, rot);
+            Instantiate(melee, enemy[targetIndex].transform.position, rot);
             TakeDamage((int)damage, enemyArea);
         }
         else
         {
-            int max = Random.Range(0, allies.Length);
+            int targetIndex = Random.Range(0, allies.Length);
             rot.eulerAngles = new Vector3(0, 90, 0);
-            Instantiate(melee, allies[max].transform.position, rot);
+            Instantiate(melee, allies[targetIndex].transform.position, rot);
             TakeDamage((int)damage, allyArea);
         }
 
@@ -257,23 +257,23 @@ public class ParticleCombatDamageEffect : MonoBehaviour
         rot = Quaternion.identity;
         if (enemiesMorale != 0)
         {
-            int max = Random.Range(0, enemy.Length);
+            int targetIndex = Random.Range(0, enemy.Length);
             // This changes the prefab asset itself, not a copy, so the scale and Ribalta value
             // persist into the next spawn until overwritten; the ally branch relies on resetting
             // them.
             scream.transform.localScale = new Vector3(1, 1, 1);
             scream.GetComponentInChildren<DestroyParticle>().Ribalta(1);
-            Instantiate(scream, enemy[max].transform.position, rot);
+            Instantiate(scream, enemy[targetIndex].transform.position, rot);
             TakeDamageMorale((int)enemiesMorale, enemyArea);
         }
 
         if (alliesMorale != 0)
         {
-            int max = Random.Range(0, allies.Length);
+            int targetIndex = Random.Range(0, allies.Length);
             // Negative X scale mirrors the scream to face the other way on the ally side.
             scream.transform.localScale = new Vector3(-1, 1, 1);
             scream.GetComponentInChildren<DestroyParticle>().Ribalta(-1);
-            Instantiate(scream, allies[max].transform.position, rot);
+            Instantiate(scream, allies[targetIndex].transform.position, rot);
             TakeDamageMorale((int)alliesMorale, allyArea);
         }
     }
@@ -427,25 +427,25 @@ public class ParticleCombatDamageEffect : MonoBehaviour
     /// </summary>
     public void Bite(double damage)
      {
-        int max = Random.Range(0, allies.Length);
+        int targetIndex = Random.Range(0, allies.Length);
         rot.eulerAngles = new Vector3(0, 90, 0);
-        Instantiate(bite, allies[max].transform.position, rot);
+        Instantiate(bite, allies[targetIndex].transform.position, rot);
         TakeDamage((int)damage, allyArea);
      }
 
     public void ScratchWolf(double damage)
     {
-        int max = Random.Range(0, allies.Length);
+        int targetIndex = Random.Range(0, allies.Length);
         rot.eulerAngles = new Vector3(0, 90, 0);
-        Instantiate(wolfMelee, allies[max].transform.position, rot);
+        Instantiate(wolfMelee, allies[targetIndex].transform.position, rot);
         TakeDamage((int)damage, allyArea);
     }
 
     public void MaulBear(double damage)
     {
-        int max = Random.Range(0, allies.Length);
+        int targetIndex = Random.Range(0, allies.Length);
         rot.eulerAngles = new Vector3(0, 90, 0);
-        Instantiate(bearMelee, allies[max].transform.position, rot);
+        Instantiate(bearMelee, allies[targetIndex].transform.position, rot);
         TakeDamage((int)damage, allyArea);
     }
 
