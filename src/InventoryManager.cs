@@ -190,7 +190,7 @@ public class InventoryManager : MonoBehaviour
 		actualOccupiedSlot = GameManager.inventoryOccupiedSlots;
 		// Resources and recipes are left out of the main grid. Recipes get their own grid just
 		// below.
-		CreateSlotsAndItems(inventoryContentGrid, GameManager.items.Where(x => x.category != "Recipe").ToList(), inventoryItemsObjects, 0);
+		CreateSlotsAndItems(inventoryContentGrid, GameManager.items.Where(x => x.category != "Recipe").ToList(), inventoryItemsObjects, (int)InventoryPanels.Inventory);
 		UpdateSlotsNumber();
 		refreshResource = true;
 
@@ -399,14 +399,14 @@ public class InventoryManager : MonoBehaviour
 	#endregion
 
 	#region Inventory General
-	public void CloseScene(bool test)
+	public void CloseScene(bool warnPending)
 	{
 		// Attiva un warning se ci sono elementi nel bottino rimasti non presi
-		if (loot.Sum(i => i.quantity) > 0 && test)
+		if (loot.Sum(i => i.quantity) > 0 && warnPending)
 		{
 			GameManager.ShowMessageBox("box_lootAvailable", "string_messageBox_lootsAvailable");
 		}
-		else if ((purchasedItems.Sum(i => i.quantity) > 0 || selledItems.Sum(i => i.quantity) > 0) && test)
+		else if ((purchasedItems.Sum(i => i.quantity) > 0 || selledItems.Sum(i => i.quantity) > 0) && warnPending)
 		{
 			GameManager.ShowMessageBox("box_tradeAvailable", "string_messageBox_tradeAvailable");
 		}
@@ -653,7 +653,7 @@ public class InventoryManager : MonoBehaviour
 		CreateSlotsAndItems(recipesContentGrid, GameManager.items.Where(x => x.category == "Recipe").ToList(), recipesObjects, (int)InventoryPanels.Crafting);
 
         // rimuovo tutti gli oggetti dal contenitore di evento
-        if (actualView == 1 || actualView == 2 || actualView == 3)
+        if (actualView == (int)InventoryModes.Hunting || actualView == (int)InventoryModes.Scavenging || actualView == (int)InventoryModes.FightEnd)
         {
             foreach (GameObject go in lootObjects)
             {
@@ -665,7 +665,7 @@ public class InventoryManager : MonoBehaviour
             // Abilita pulsante takeAll controllando se ci sono risorse nel loot
             buttonTakeAll.GetComponent<Button>().interactable = loot.Where(i => i.category != "Resourceable").Sum(i => i.quantity) > 0 && actualOccupiedSlot < inventorySlots || (loot.Where(i => i.category == "Resourceable").Sum(i => i.quantity) > 0);
         }
-        else if (actualView == 4)
+        else if (actualView == (int)InventoryModes.Trading)
         {
             // rimuovo tutti gli oggetti dal contenitore di barattoStore
             foreach (GameObject go in traderObjects)
@@ -1234,8 +1234,7 @@ public class InventoryManager : MonoBehaviour
                 {
 					// Ha fatto una combinazione di crafting: mostra il risultato
                     craftingButton.GetComponent<Button>().interactable = true;
-					Item item = GameManager.items.Where(x => x.id == cc.result).FirstOrDefault().Clone();
-                    return item;
+					return GameManager.items.Where(x => x.id == cc.result).FirstOrDefault().Clone();
                 }
             }
         }
@@ -1301,7 +1300,7 @@ public class InventoryManager : MonoBehaviour
 
     public void RefreshEndEventAvatars()
     {
-        Character pg = GameManager.characters.Where(x => x.isPlayer).FirstOrDefault();
+        Character player = GameManager.characters.Where(x => x.isPlayer).FirstOrDefault();
         foreach (Character c in GameManager.characters)
         {
             // Every character's avatar slot is chosen by endEventPosition. Absent characters are
@@ -1309,20 +1308,20 @@ public class InventoryManager : MonoBehaviour
             endEventAvatars[c.endEventPosition].SetActive(c.isPresent);
             if (c.isPresent)
             {
-                GameObject gos = endEventAvatars[c.endEventPosition].transform.Find("MaskImageFreeze").gameObject;
-                RectTransform ritGos = gos.GetComponent<RectTransform>();
+                GameObject freezeMask = endEventAvatars[c.endEventPosition].transform.Find("MaskImageFreeze").gameObject;
+                RectTransform freezeMaskRect = freezeMask.GetComponent<RectTransform>();
                 // The freeze mask grows with lost health over a full height of 114: none at full
                 // hp, all of it at 0 hp.
-                ritGos.sizeDelta = new Vector2(ritGos.sizeDelta.x, (1 - c.actualHp / c.hp) * 114);
+                freezeMaskRect.sizeDelta = new Vector2(freezeMaskRect.sizeDelta.x, (1 - c.actualHp / c.hp) * 114);
 
                 if (c.isPlayer)
                 {
                     // The player's images always go in avatar slot 0.
                     GameObject go = endEventAvatars[0].transform.Find("CharacterImage").gameObject;
-                    go.GetComponent<RawImage>().texture = pg.avatarSmall;
+                    go.GetComponent<RawImage>().texture = player.avatarSmall;
 
-                    GameObject gosF = gos.transform.Find("CharacterImageFreeze").gameObject;
-                    gosF.GetComponent<RawImage>().texture = pg.avatarIced;
+                    GameObject characterImageFreeze = freezeMask.transform.Find("CharacterImageFreeze").gameObject;
+                    characterImageFreeze.GetComponent<RawImage>().texture = player.avatarIced;
                 }
             }
         }
@@ -1345,21 +1344,21 @@ public class InventoryManager : MonoBehaviour
             // Aggiungi gli oggetti venduti all'elenco negoziante
             foreach (Item item in selledItems)
             {
-				Item ts = actualTrader.Store.Where(x => x.id == item.id).FirstOrDefault();
+				Item storeItem = actualTrader.Store.Where(x => x.id == item.id).FirstOrDefault();
                 
                 // A sold item the trader never stocked gets a fresh clone, which Clone leaves with
                 // no units. One unit is then added for each sold entry.
-                if (ts == null)
+                if (storeItem == null)
                 {
-                    ts = GameManager.items.Where(x => x.id == item.id).FirstOrDefault().Clone();
-                    actualTrader.Store.Add(ts);
+                    storeItem = GameManager.items.Where(x => x.id == item.id).FirstOrDefault().Clone();
+                    actualTrader.Store.Add(storeItem);
                 }
 
-                ts.quantity++;
-				ts.slotState = (int)SlotStates.Empty;
+                storeItem.quantity++;
+				storeItem.slotState = (int)SlotStates.Empty;
 
                 // Ricalcola il prezzo dell'oggetto
-				ts.itemSellValue = Mathf.RoundToInt(ts.itemValue * actualTrader.multiplierSell);
+				storeItem.itemSellValue = Mathf.RoundToInt(storeItem.itemValue * actualTrader.multiplierSell);
             }
 
             // Consegna finita

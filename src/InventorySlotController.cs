@@ -50,21 +50,21 @@ public class InventorySlotController : MonoBehaviour {
         set {
             _slotState = value;
 
-            // States 3 and 4 share the denied image; 5 and any unlisted value fall back to the
-            // base image.
+            // Lock and WalletSlot share the denied image; Available and any unlisted value fall
+            // back to the base image.
             switch (value)
             {
-                case 1:
+                case (int)SlotStates.Active:
                     gameObject.GetComponent<RawImage>().texture = slotImageCrafting;
                     break;
-                case 2:
+                case (int)SlotStates.TradeSlot:
                     gameObject.GetComponent<RawImage>().texture = slotImagePurchased;
                     break;
-                case 3:
-                case 4:
+                case (int)SlotStates.Lock:
+                case (int)SlotStates.WalletSlot:
                     gameObject.GetComponent<RawImage>().texture = slotImageDenied;
                     break;
-                case 5:
+                case (int)SlotStates.Available:
                 default:
                     gameObject.GetComponent<RawImage>().texture = slotImageBase;
                     break;
@@ -87,25 +87,25 @@ public class InventorySlotController : MonoBehaviour {
 
     public void StartDrag()
     {
-        // These checks read the item's slotState, not this slot's. Drag is refused for state 3,
-        // for state 2 outside view 4, for the personal panel (5), and for state 1 stacks of one or
-        // fewer.
-        if (containedObj.slotState == 3)
+        // These checks read the item's slotState, not this slot's. Drag is refused for Lock, for
+        // TradeSlot outside the trading view, for the recipes panel, and for Active stacks of one
+        // or fewer.
+        if (containedObj.slotState == (int)SlotStates.Lock)
         {
             return;
         }
 
-        if (containedObj.slotState == 2 && GameManager.inventoryManager.actualView != 4)
+        if (containedObj.slotState == (int)SlotStates.TradeSlot && GameManager.inventoryManager.actualView != (int)InventoryModes.Trading)
         {
             return;
         }
 
-        if (inventoryPanel == 5)
+        if (inventoryPanel == (int)InventoryPanels.Crafting)
         {
             return;
         }
 
-        if (containedObj.slotState == 1 && containedObj.quantity <= 1)
+        if (containedObj.slotState == (int)SlotStates.Active && containedObj.quantity <= 1)
         {
             return;
         }
@@ -170,9 +170,9 @@ public class InventorySlotController : MonoBehaviour {
 
         switch (inventoryPanel)
         {
-            case 1: // Loot
-            case 2: // Craft
-            case 3: // Sell
+            case (int)InventoryModes.Hunting:
+            case (int)InventoryModes.Scavenging:
+            case (int)InventoryModes.FightEnd:
                 if (containedObj.category == "Resourceable")
                 {
                     textId = "tooltip_inventoryItemLootResourceable";
@@ -181,10 +181,10 @@ public class InventorySlotController : MonoBehaviour {
                     textId = "tooltip_inventoryItemLoot";
                 }
                 break;
-            case 5: // Personal
-                // In the personal panel, slot states 3 and 5 count as not craftable and every
-                // other state as craftable.
-                if (this.slotState == 3 || this.slotState == 5)
+            case (int)InventoryPanels.Crafting:
+                // In the recipes panel, Lock and Available count as not craftable and every other
+                // state as craftable.
+                if (this.slotState == (int)SlotStates.Lock || this.slotState == (int)SlotStates.Available)
                 {
                     textId = "tooltip_inventoryItemNotCraftable";
                 } else

@@ -105,8 +105,7 @@ public class Item
             // A null value throws inside Resources.Load, since only the empty string is skipped.
             if (value != string.Empty)
             {
-                var newicon = Resources.Load(value) as Texture2D;
-                icon = newicon;
+                icon = Resources.Load(value) as Texture2D;
             }
         }
     }
@@ -252,18 +251,18 @@ public class Item
     }
 
     /// <summary>
-    /// Maps slotState for the given container: in container 4 a state of 1 reads as 0, in container
-    /// 0 a state of 3 reads as 0, and any other container returns it unchanged.
+    /// Maps slotState for the given container: in the trader's store Active reads as Empty, in the
+    /// inventory Lock reads as Empty, and any other container returns it unchanged.
     /// </summary>
     public int GetSlotState(int container)
     {
-        if (container == 4)
+        if (container == (int)InventoryPanels.Trading)
         {
-            return slotState == 1 ? 0 : slotState;
+            return slotState == (int)SlotStates.Active ? (int)SlotStates.Empty : slotState;
         }
-        else if (container == 0)
+        else if (container == (int)InventoryPanels.Inventory)
         {
-            return slotState == 3 ? 0 : slotState;
+            return slotState == (int)SlotStates.Lock ? (int)SlotStates.Empty : slotState;
         }
         else
         {

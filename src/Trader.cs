@@ -76,7 +76,7 @@ public class Trader
             _items = value;
             if (!string.IsNullOrEmpty(_items))
             {
-                StringReader sr = new StringReader(_items.ToString());
+                StringReader sr = new StringReader(_items);
                 XElement top = XElement.Load(sr);
                 // Each child's text is kept as an item id string. Duplicates and order are
                 // preserved.
