@@ -54,7 +54,7 @@ public class CharacterMapController : MonoBehaviour {
 		Character chara = GameManager.characters.Where (x => x.characterMapObj != null && x.characterMapObj.Equals (gameObject)).FirstOrDefault ();
 		if (chara != null) {
 			if(!string.IsNullOrEmpty(chara.personalDialogue)) {
-				GameManager.StartDialogue(chara.personalDialogue, 0);
+				GameManager.StartDialogue(chara.personalDialogue, (int)DialoguePosition.Full);
 			}
 		}
 		// The tooltip is hidden even when no dialogue starts, so it does not stay over the screen.
@@ -65,7 +65,7 @@ public class CharacterMapController : MonoBehaviour {
 	/// Apertura inventario personale
 	/// </summary>
 	public void OpenPersonalInventory(){
-		GameManager.actualInventoryMode = 0;
+		GameManager.actualInventoryMode = (int)InventoryModes.Inventory;
 		// Requires a character linked to this card; without one FirstOrDefault returns null and
 		// reading id throws.
 		GameManager.actualInventoryCharacterId = GameManager.characters.Where (x => x.characterMapObj != null && x.characterMapObj.Equals (gameObject)).FirstOrDefault ().id;

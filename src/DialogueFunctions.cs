@@ -131,10 +131,10 @@ public class DialogueFunctions : MonoBehaviour
 			// Dialogue types: 0 is a normal dialogue, 1, 3 and 4 share the event UI, and 2 is the
 			// cutscene. Only the matching UI object stays active, and the Dialogue System is
 			// pointed at its UnityUIDialogueUI.
-			this.dialogueUI.SetActive(GameManager.actualDialogueType == 0);
-			this.eventUI.SetActive(GameManager.actualDialogueType == 1 || GameManager.actualDialogueType == 3 || GameManager.actualDialogueType == 4);
+			this.dialogueUI.SetActive(GameManager.actualDialogueType == (int)DialoguePosition.Full);
+			this.eventUI.SetActive(GameManager.actualDialogueType == 1 || GameManager.actualDialogueType == (int)DialoguePosition.Tutorial || GameManager.actualDialogueType == 4);
 			this.cutsceneUI.SetActive(GameManager.actualDialogueType == 2);
-			DialogueManager.DialogueUI = (GameManager.actualDialogueType == 1 || GameManager.actualDialogueType == 3 || GameManager.actualDialogueType == 4) ? this.eventUI.GetComponent<UnityUIDialogueUI>() : (GameManager.actualDialogueType == 2) ? this.cutsceneUI.GetComponent<UnityUIDialogueUI>() :  this.dialogueUI.GetComponent<UnityUIDialogueUI>();
+			DialogueManager.DialogueUI = (GameManager.actualDialogueType == 1 || GameManager.actualDialogueType == (int)DialoguePosition.Tutorial || GameManager.actualDialogueType == 4) ? this.eventUI.GetComponent<UnityUIDialogueUI>() : (GameManager.actualDialogueType == 2) ? this.cutsceneUI.GetComponent<UnityUIDialogueUI>() :  this.dialogueUI.GetComponent<UnityUIDialogueUI>();
 			// Tries the conversation under the language prefix first, then falls back to the bare
 			// name when no localized conversation has a valid entry.
 			string conversationName = string.Format("{0}{1}", GameManager.languageDialoguePrefix, GameManager.actualDialogue);
@@ -396,7 +396,7 @@ public class DialogueFunctions : MonoBehaviour
 
 	public void OpenDialogue(string dialogue)
 	{
-		this.OpenDialogueInternal(dialogue, 0);
+		this.OpenDialogueInternal(dialogue, (int)DialoguePosition.Full);
 	}
 
 	/// <summary>
@@ -633,8 +633,8 @@ public class DialogueFunctions : MonoBehaviour
 
 	public void LoadDialogueImage(string imageName)
 	{
-		GameObject dialogueImageGO = (GameManager.actualDialogueType == 1 || GameManager.actualDialogueType == 3 || GameManager.actualDialogueType == 4)? this.dialogueImageEvents : this.dialogueImage;
-		GameObject dialogueImageBorder = (GameManager.actualDialogueType == 1 || GameManager.actualDialogueType == 3 || GameManager.actualDialogueType == 4)? this.dialogueImageEventsBorder : this.dialogueImageBorder;
+		GameObject dialogueImageGO = (GameManager.actualDialogueType == 1 || GameManager.actualDialogueType == (int)DialoguePosition.Tutorial || GameManager.actualDialogueType == 4)? this.dialogueImageEvents : this.dialogueImage;
+		GameObject dialogueImageBorderGO = (GameManager.actualDialogueType == 1 || GameManager.actualDialogueType == (int)DialoguePosition.Tutorial || GameManager.actualDialogueType == 4)? this.dialogueImageEventsBorder : this.dialogueImageBorder;
 
 		// When the image already has a CanvasGroupManager showing, the alpha drops to 0.25 before
 		// the new texture is swapped in, so the new image starts faint rather than popping in
@@ -664,17 +664,17 @@ public class DialogueFunctions : MonoBehaviour
 		// and under 550 gets small.
 		if(dialogueImageGO.GetComponent<RawImage>().texture != null && dialogueImageGO.GetComponent<RawImage>().texture.width >= 800)
 		{
-			dialogueImageBorder.GetComponent<RawImage>().texture = this.bigBorder;
+			dialogueImageBorderGO.GetComponent<RawImage>().texture = this.bigBorder;
 		}
 		else if(dialogueImageGO.GetComponent<RawImage>().texture != null && dialogueImageGO.GetComponent<RawImage>().texture.width < 800 && dialogueImageGO.GetComponent<RawImage>().texture.width >= 550)
 		{
-			dialogueImageBorder.GetComponent<RawImage>().texture = this.mediumBorder;
+			dialogueImageBorderGO.GetComponent<RawImage>().texture = this.mediumBorder;
 		}
 		else if(dialogueImageGO.GetComponent<RawImage>().texture != null && dialogueImageGO.GetComponent<RawImage>().texture.width < 550)
 		{
-			dialogueImageBorder.GetComponent<RawImage>().texture = this.smallBorder;
+			dialogueImageBorderGO.GetComponent<RawImage>().texture = this.smallBorder;
 		}
-		dialogueImageBorder.GetComponent<RawImage>().SetNativeSize();
+		dialogueImageBorderGO.GetComponent<RawImage>().SetNativeSize();
 	}
 
 	/// <summary>

@@ -218,8 +218,8 @@ public static class GameManager
         lootPackagesMer.Clear();
 
         // load options
-        TextAsset xmlTraders = (TextAsset)Resources.Load("xml/genericOptions");
-        Utilities.ReadXml(xmlTraders.text, options);
+        TextAsset xmlOptions = (TextAsset)Resources.Load("xml/genericOptions");
+        Utilities.ReadXml(xmlOptions.text, options);
         // Audio and language come from PlayerPrefs, not from the XML, so they survive a reload of
         // the game data.
         volume = PlayerPrefs.GetFloat("volume", 1f);
@@ -332,8 +332,8 @@ public static class GameManager
         Utilities.ReadXml(xmlEnemies3.text, enemiesMer);
         
         // traders
-        TextAsset xmlTraders2 = (TextAsset)Resources.Load("xml/traders");
-        Utilities.ReadXml(xmlTraders2.text, traders);
+        TextAsset xmlTraders = (TextAsset)Resources.Load("xml/traders");
+        Utilities.ReadXml(xmlTraders.text, traders);
         
         // The language is applied after both string tables are read, because SetLanguage only
         // points strings at one of them.
@@ -427,8 +427,7 @@ public static class GameManager
             MapPlace place = mapManager.actualPlace;
             mapManager.DestroyPlaces(place.refNodeId);
 
-            // Inventory modes as used here: 1 is hunting, 2 is scavenging, and 4 is a trader.
-            actualInventoryMode = place.areaType == "Scavenging" ? 2 : 1;
+            actualInventoryMode = place.areaType == "Scavenging" ? (int)InventoryModes.Scavenging : (int)InventoryModes.Hunting;
             actualScene = "Inventory";
             SceneManager.LoadScene("Inventory", LoadSceneMode.Additive);
             SetActiveSceneOnLoad("Inventory");
@@ -463,7 +462,7 @@ public static class GameManager
         if (tutorialMoving && dialogueEnded == startTutorialDialogue)
         {
             tutorialMoving = false;
-            StartDialogue("Tutorial/Moving", 3);
+            StartDialogue("Tutorial/Moving", (int)DialoguePosition.Tutorial);
         }
 
         // The closing tutorial dialogue plays once, at the first dialogue end while
@@ -471,7 +470,7 @@ public static class GameManager
         if (tutorialEnd && !isTutorialActive)
         {
             tutorialEnd = false;
-            StartDialogue("Tutorial/Tutorial End", 3);
+            StartDialogue("Tutorial/Tutorial End", (int)DialoguePosition.Tutorial);
         }
     }
 
@@ -491,7 +490,7 @@ public static class GameManager
     {
         actualScene = "Inventory";
         actualTraderId = traderId;
-        actualInventoryMode = 4;
+        actualInventoryMode = (int)InventoryModes.Trading;
         SceneManager.LoadScene("Inventory", LoadSceneMode.Additive);
         SetActiveSceneOnLoad("Inventory");
     }
@@ -586,27 +585,27 @@ public static class GameManager
             int randomItemsQty = Utilities.rnd.Next(ri.quantityMin, ri.quantityMax);
             // The candidates share the category and level of the RandomItem, and owned recipes are
             // left out. When nothing matches, the whole entry is skipped.
-            List<Item> dummy = new List<Item>(GameManager.items.Where(x => x.category == ri.category && x.level == ri.level && !(x.category == "Recipe" && x.quantity > 0)));
-            int dummyCount = dummy.Count;
+            List<Item> candidates = new List<Item>(GameManager.items.Where(x => x.category == ri.category && x.level == ri.level && !(x.category == "Recipe" && x.quantity > 0)));
+            int candidatesCount = candidates.Count;
 
-            if (dummyCount > 0)
+            if (candidatesCount > 0)
             {
                 for (int i = 0; i < randomItemsQty; i++)
                 {
-                    int itemId = Utilities.rnd.Next(0, dummyCount);
-                    Item generated2 = generatedList.Where(x => x.id == dummy[itemId].id).FirstOrDefault();
+                    int candidateIndex = Utilities.rnd.Next(0, candidatesCount);
+                    Item generated = generatedList.Where(x => x.id == candidates[candidateIndex].id).FirstOrDefault();
 
-                    if (generated2 == null)
+                    if (generated == null)
                     {
-                        generated2 = dummy[itemId].Clone();
-                        generatedList.Add(generated2);
+                        generated = candidates[candidateIndex].Clone();
+                        generatedList.Add(generated);
                     }
 
-                    generated2.chanceItem = chanceItems;
-                    generated2.quantity++;
+                    generated.chanceItem = chanceItems;
+                    generated.quantity++;
                     // Random items get a sell value of at least 1. For example, a value of 1 × 0.3
                     // rounds to 0 and is raised to 1.
-                    generated2.itemSellValue = Mathf.Max(Mathf.RoundToInt(generated2.itemValue * multiplierValue), 1);
+                    generated.itemSellValue = Mathf.Max(Mathf.RoundToInt(generated.itemValue * multiplierValue), 1);
                 }
             }
         }
@@ -627,10 +626,10 @@ public static class GameManager
         // quantity of the resource it points to, so 3 pickups with qty 2 add 6.
         if (item.category == "Resourceable")
         {
-            Item item2 = items.Where(x => x.id == item.generatedResource).FirstOrDefault();
-            item2.quantity += item.generatedResourceQty * quantity;
-            if (item2.quantity < 0)
-                item2.quantity = 0;
+            Item resource = items.Where(x => x.id == item.generatedResource).FirstOrDefault();
+            resource.quantity += item.generatedResourceQty * quantity;
+            if (resource.quantity < 0)
+                resource.quantity = 0;
         }
         else if (item.category == "Recipe")
         {
@@ -759,18 +758,13 @@ public static class GameManager
             return string.Empty;
         }
 
-        var parsed = GetParsedString(resultStr.value);
-
-        return resultStr != null ? parsed : stringId;
+        return GetParsedString(resultStr.value);
     }
 
     public static string GetParsedString(string originalString)
     {
-        string toReturn = originalString;
         // "[br]" in the XML text stands for a line break and becomes the platform newline.
-        toReturn = toReturn.Replace("[br]", System.Environment.NewLine);
-
-        return toReturn;
+        return originalString.Replace("[br]", System.Environment.NewLine);
     }
 
     public static void ShowMessageBox(string boxId, string boxTxt)

@@ -44,12 +44,12 @@ public class HuntScavengeManager : MonoBehaviour
         if (GameManager.tutorialHunting && mapPlace.areaType == "Hunting")
         {
             GameManager.tutorialHunting = false;
-            GameManager.StartDialogue("Tutorial/Hunting", 3);
+            GameManager.StartDialogue("Tutorial/Hunting", (int)DialoguePosition.Tutorial);
         }
         else if (GameManager.tutorialScavenging && mapPlace.areaType == "Scavenging")
         {
             GameManager.tutorialScavenging = false;
-            GameManager.StartDialogue("Tutorial/Scavenging", 3);
+            GameManager.StartDialogue("Tutorial/Scavenging", (int)DialoguePosition.Tutorial);
         }
     }
 
@@ -127,9 +127,8 @@ public class HuntScavengeManager : MonoBehaviour
                 // the same node id.
                 GameManager.mapManager.DestroyPlaces(mapPlace.refNodeId);
 
-                // Inventory mode 2 is scavenging and 1 is hunting; any other area type falls back
-                // to hunting.
-                GameManager.actualInventoryMode = mapPlace.areaType == "Scavenging" ? 2 : 1;
+                // Any area type other than scavenging falls back to hunting.
+                GameManager.actualInventoryMode = mapPlace.areaType == "Scavenging" ? (int)InventoryModes.Scavenging : (int)InventoryModes.Hunting;
                 GameManager.actualScene = "Inventory";
                 SceneManager.LoadScene("Inventory", LoadSceneMode.Additive);
                 GameManager.SetActiveSceneOnLoad("Inventory");

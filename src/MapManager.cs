@@ -5,11 +5,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-using List = System.Collections.Generic.List<object>;
-using RectTransform = UnityEngine.RectTransform;
-using Time = UnityEngine.Time;
-using Transform = UnityEngine.Transform;
-using Vector2 = UnityEngine.Vector2;
 public class MapManager : MonoBehaviour {
 
 	[Header("Audio")] public AudioSource sfxSpeaker;
@@ -191,7 +186,7 @@ public class MapManager : MonoBehaviour {
 			console.SetActive(!console.activeSelf);
 
 		} else if (Input.GetKeyDown(KeyCode.I) && GameManager.actualScene == "MainGame" && !activeConsole) {
-			GameManager.actualInventoryMode = 0;
+			GameManager.actualInventoryMode = (int)InventoryModes.Inventory;
 			// Inventory opens on the player character and assumes one exists.
 			GameManager.actualInventoryCharacterId = GameManager.characters.Where(x => x.isPlayer).FirstOrDefault().id;
 			GameManager.actualScene = "Inventory";
@@ -449,7 +444,7 @@ public class MapManager : MonoBehaviour {
 		// cannot be entered afterwards.
 		if (!string.IsNullOrEmpty(actualPlace.enteringDialog) && actualPlace.enteringDialog != "None") {
 
-			GameManager.StartDialogue(actualPlace.enteringDialog, 0);
+			GameManager.StartDialogue(actualPlace.enteringDialog, (int)DialoguePosition.Full);
 			// "None" counts as having no dialog.
 			actualPlace.enteringDialog = string.Empty;
 			actualPlace.hiddenPlace = 1;
@@ -814,37 +809,37 @@ public class MapManager : MonoBehaviour {
 	/// Icons of type Item or Character get a slot. Any other type is ignored. The types are matched
 	/// exactly, so subclasses are ignored too.
 	/// </summary>
-	public void CreateNotification(string firstRow, string secondRowStarting, string secondRowEnding, bool refreshCharacters, List listItems) {
+	public void CreateNotification(string firstRow, string secondRowStarting, string secondRowEnding, bool refreshCharacters, List<object> listItems) {
 
 		var go = Instantiate(refreshCharacters ? prefabNotificationLight : prefabNotification, notificationContainer.transform);
 		go.transform.localScale = notificationContainer.transform.localScale;
 
-		var not = go.GetComponent<NotificationController>();
+		var notification = go.GetComponent<NotificationController>();
 
-		if (not != null) {
+		if (notification != null) {
 
-			not.firstTxtRow.GetComponent<Text>().text = firstRow;
+			notification.firstTxtRow.GetComponent<Text>().text = firstRow;
 
-			if (not.secondTxtRowStarting != null) {
-				not.secondTxtRowStarting.GetComponent<Text>().text = secondRowStarting;
+			if (notification.secondTxtRowStarting != null) {
+				notification.secondTxtRowStarting.GetComponent<Text>().text = secondRowStarting;
 			}
 
-			if (not.secondTxtRowEnding != null) {
-				not.secondTxtRowEnding.GetComponent<Text>().text = secondRowEnding;
+			if (notification.secondTxtRowEnding != null) {
+				notification.secondTxtRowEnding.GetComponent<Text>().text = secondRowEnding;
 			}
 
 			foreach (var icon in listItems) {
 				if (icon.GetType() == typeof(Item)) {
 					var item = icon as Item;
 
-					var itemSlot = Instantiate(prefabItemSlot, not.iconsContainer.transform);
-					itemSlot.transform.localScale = not.iconsContainer.transform.localScale;
+					var itemSlot = Instantiate(prefabItemSlot, notification.iconsContainer.transform);
+					itemSlot.transform.localScale = notification.iconsContainer.transform.localScale;
 					itemSlot.GetComponent<RawImage>().texture = item.icon;
 				} else if (icon.GetType() == typeof(Character)) {
 					var character = icon as Character;
 
-					var avatarSlot = Instantiate(prefabAvatarSlot, not.iconsContainer.transform);
-					avatarSlot.transform.localScale = not.iconsContainer.transform.localScale;
+					var avatarSlot = Instantiate(prefabAvatarSlot, notification.iconsContainer.transform);
+					avatarSlot.transform.localScale = notification.iconsContainer.transform.localScale;
 					avatarSlot.GetComponent<RawImage>().texture = character.avatarSmall;
 				}
 			}
@@ -920,11 +915,11 @@ public class MapManager : MonoBehaviour {
 			GameManager.LoadGame();
 		} else if (text.StartsWith("healpartymember ")) {
 			var who = parms[1];
-			var againstString = parms[2];
-			var against = 0;
+			var amountString = parms[2];
+			var amount = 0;
 			// A value that fails to parse heals by 0. Negative values damage. The result is
 			// clamped to the range 0 to hp.
-			int.TryParse(againstString, out against);
+			int.TryParse(amountString, out amount);
 
 			// The target can be "all", "other" (non-players), "player", or an exact character id.
 			foreach (var c in GameManager.characters.Where(x => x.isPresent &&
@@ -933,7 +928,7 @@ public class MapManager : MonoBehaviour {
 			                                                     (who.ToLower() == "player" && x.isPlayer) ||
 			                                                     who == x.id))) {
 
-				c.actualHp += against;
+				c.actualHp += amount;
 
 				if (c.actualHp < 0) {
 					c.actualHp = 0;

@@ -35,7 +35,7 @@ public class NodeController : MonoBehaviour {
             {
                 // Marking a node current creates its places, enables neighbours and marks it
                 // visited; this expects a map node with this id and an item_food entry to exist.
-                var currentNode = GameManager.mapNodes.Where(n => n.id == nodeId).FirstOrDefault();
+                var node = GameManager.mapNodes.Where(n => n.id == nodeId).FirstOrDefault();
 
                 GameManager.mapManager.CreatePlaces(nodeId);
                 GameManager.mapManager.ChangeActiveStateAdjacentNodes(nodeId, true);
@@ -43,13 +43,13 @@ public class NodeController : MonoBehaviour {
                 GameManager.mapManager.RefreshTraders();
 
                 visited = true;
-                currentNode.visitedNode = true;
+                node.visitedNode = true;
 
                 // Check Player state
-                var item = GameManager.items.Where(x => x.id == "item_food").FirstOrDefault();
+                var food = GameManager.items.Where(x => x.id == "item_food").FirstOrDefault();
                 // Starvation is checked before paying for this move, so damage hits only when food
                 // was already zero on arrival; health never drops below 0.
-                if (item.quantity == 0)
+                if (food.quantity == 0)
                 {
                     var chrs = GameManager.characters.Where(x => x.isPresent);
                     foreach (var chr in chrs)
@@ -76,21 +76,21 @@ public class NodeController : MonoBehaviour {
                 if (!GameManager.noCostMovement)
                 {
                     // Food never goes below zero; with noCostMovement set this move is free.
-                    item.quantity = Mathf.Max(0, item.quantity - GameManager.movingCost);
+                    food.quantity = Mathf.Max(0, food.quantity - GameManager.movingCost);
                     GameManager.refreshResource = true;
                 }
 
-                if (item.quantity < GameManager.thresholdAlertFood)
+                if (food.quantity < GameManager.thresholdAlertFood)
                 {
                     GameManager.mapManager.CreateNotification(GameManager.GetLocalizedString("string_alertOutOfFoodTitle"), string.Empty, string.Empty, true, new List<object>());
                 }
 
-                if (!string.IsNullOrEmpty(currentNode.enteringDialog))
+                if (!string.IsNullOrEmpty(node.enteringDialog))
                 {
-                    GameManager.StartDialogue(currentNode.enteringDialog, 0);
+                    GameManager.StartDialogue(node.enteringDialog, (int)DialoguePosition.Full);
                     // The entry dialogue is cleared after starting so it plays on the first visit
                     // only.
-                    currentNode.enteringDialog = string.Empty;
+                    node.enteringDialog = string.Empty;
                 }
 
                 if (questTarget)
@@ -102,7 +102,7 @@ public class NodeController : MonoBehaviour {
                     {
                         if (!string.IsNullOrEmpty(quest.currentPhase.phaseTargetDialogue))
                         {
-                            GameManager.StartDialogue(quest.currentPhase.phaseTargetDialogue, 0);
+                            GameManager.StartDialogue(quest.currentPhase.phaseTargetDialogue, (int)DialoguePosition.Full);
                         }
 
                         GameManager.ChangeQuestPhase(quest.id);

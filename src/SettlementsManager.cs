@@ -94,7 +94,7 @@ public class SettlementsManager : MonoBehaviour {
 	public void StartDialogue(string dialogueId){
 		// An empty or null id is ignored so that buttons without a dialogue do nothing.
 		if (!string.IsNullOrEmpty (dialogueId)) {
-			GameManager.StartDialogue(dialogueId, 0);
+			GameManager.StartDialogue(dialogueId, (int)DialoguePosition.Full);
 		}
 	}
 
@@ -113,14 +113,14 @@ public class SettlementsManager : MonoBehaviour {
 	/// by CreateTooltip has elapsed.
 	/// </summary>
 	public void SetTooltip(string tooltipId){
-		GameObject act = Instantiate (tooltipPrefab, tooltipParent.transform) as GameObject;
-		act.SetActive (true);
-		act.transform.localScale = new Vector3 (1, 1, 1);
-		act.GetComponent<TooltipController>().tooltipCanvas = tooltipParent;
-		float timerShow = act.GetComponent<TooltipController> ().CreateTooltip (tooltipId);
-		act.GetComponent<TooltipController> ().Update ();
+		GameObject newTooltip = Instantiate (tooltipPrefab, tooltipParent.transform);
+		newTooltip.SetActive (true);
+		newTooltip.transform.localScale = new Vector3 (1, 1, 1);
+		newTooltip.GetComponent<TooltipController>().tooltipCanvas = tooltipParent;
+		float timerShow = newTooltip.GetComponent<TooltipController> ().CreateTooltip (tooltipId);
+		newTooltip.GetComponent<TooltipController> ().Update ();
 
-		actualTooltip = act;
+		actualTooltip = newTooltip;
 		timerTooltip = timerShow;
 		timingShowTooltip = true;
 	}

@@ -196,7 +196,7 @@ public class TooltipController : MonoBehaviour {
 				// Icons are appended to actionsContainer without clearing it here, so earlier
 				// children stay unless removed elsewhere.
 				foreach (Action ac in actions) {
-					var actionContainer = Instantiate(actionPrefab, actionsContainer.transform) as GameObject;
+					var actionContainer = Instantiate(actionPrefab, actionsContainer.transform);
 					actionContainer.transform.localScale = actionsContainer.transform.localScale;
 					var actionImage = actionContainer.GetComponent<UnityEngine.UI.RawImage>();
 					actionImage.texture = ac.icon;
@@ -217,7 +217,7 @@ public class TooltipController : MonoBehaviour {
 		// action icons.
 		if (tooltip != null && (item != null)) {
 			// Set up the icon cost
-			int itemCost = (actualContainer == 4) ? item.itemSellValue : (actualContainer == 0 && actualView == 4) ? item.itemBuyValue : item.itemValue;
+			int itemCost = (actualContainer == (int)InventoryPanels.Trading) ? item.itemSellValue : (actualContainer == (int)InventoryPanels.Inventory && actualView == (int)InventoryModes.Trading) ? item.itemBuyValue : item.itemValue;
 			legendContainer.SetActive(true);
 			textCost.GetComponent<UnityEngine.UI.Text>().text = itemCost.ToString();
 
@@ -240,16 +240,16 @@ public class TooltipController : MonoBehaviour {
 				tooltipText.GetComponent<UnityEngine.UI.Text>().text = string.Format(GameManager.GetLocalizedString(tooltip.textString), GameManager.GetLocalizedString(item.description));
 			}
 
-			// Ingredient icons appear only when both view and container are 5 and a combination is
-			// given.
-			if (actualView == 5 && actualContainer == 5 && cc != null) {
+			// Ingredient icons appear only for a recipe slot in the crafting view when a combination
+			// is given.
+			if (actualView == (int)InventoryModes.Crafting && actualContainer == (int)InventoryPanels.Crafting && cc != null) {
 				itemNeededContainer.SetActive(true);
 
 				foreach (string itemId in cc.Items) {
 					// Each ingredient id must exist in GameManager.items, or FirstOrDefault
 					// returns null and Clone throws.
 					var itemInList = GameManager.items.Where (x => x.id == itemId).FirstOrDefault ().Clone ();
-					var itemContainer = Instantiate(itemPrefab, itemNeededContainer.transform) as GameObject;
+					var itemContainer = Instantiate(itemPrefab, itemNeededContainer.transform);
 					itemContainer.transform.localScale = itemNeededContainer.transform.localScale;
 					var itemImage = itemContainer.GetComponent<UnityEngine.UI.RawImage>();
 					if (itemImage != null)
@@ -264,7 +264,7 @@ public class TooltipController : MonoBehaviour {
 				actionsContainer.SetActive(true);
 
 				foreach (Action action in item.Actions) {
-					var actionContainer = Instantiate(actionPrefab, actionsContainer.transform) as GameObject;
+					var actionContainer = Instantiate(actionPrefab, actionsContainer.transform);
 					actionContainer.transform.localScale = actionsContainer.transform.localScale;
 					var actionImage = actionContainer.GetComponent<UnityEngine.UI.RawImage>();
 					actionImage.texture = action.icon;
@@ -299,7 +299,7 @@ public class TooltipController : MonoBehaviour {
 				actionsContainer.SetActive(true);
 				
 				foreach (Action action in c.OtherActions) {
-					var actionContainer = Instantiate(actionPrefab, actionsContainer.transform) as GameObject;
+					var actionContainer = Instantiate(actionPrefab, actionsContainer.transform);
 					actionContainer.transform.localScale = actionsContainer.transform.localScale;
 					var actionImage = actionContainer.GetComponent<UnityEngine.UI.RawImage>();
 					actionImage.texture = action.icon;
