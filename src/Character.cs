@@ -252,14 +252,14 @@ public class Character
         // it.
         cl.levelValue = 1; //El personaje jugador no tiene niveles
 
-        foreach (var item in GameManager.skills)
+        foreach (var skill in GameManager.skills)
         {
-            SkillBarManager skillManager = item.skillBarObj.GetComponent<SkillBarManager>();
+            SkillBarManager skillManager = skill.skillBarObj.GetComponent<SkillBarManager>();
             // Every skill in the global list is copied at the level set on its skill bar, so the
             // order follows GameManager.skills.
-            cl.Skills.Add(item.Clone(skillManager.actualLevel));
+            cl.Skills.Add(skill.Clone(skillManager.actualLevel));
 
-            if (item.id == GameManager.characterCreationHpSkillRef)
+            if (skill.id == GameManager.characterCreationHpSkillRef)
             {
                 realHp = skillManager.actualLevel * hpPerLevel;
             }
@@ -301,12 +301,12 @@ public class Character
         CharacterLevel cl = new CharacterLevel();
         cl.levelValue = level.levelValue;
 
-        foreach (var item in GameManager.skills)
+        foreach (var skill in GameManager.skills)
         {
-            // Each global skill must exist in the saved level, or s is null and the next line
-            // throws.
-            Skill s = level.Skills.Where(x => x.id == item.id).FirstOrDefault();
-            cl.Skills.Add(item.Clone(s.skillLevel));
+            // Each global skill must exist in the saved level, or savedSkill is null and the next
+            // line throws.
+            Skill savedSkill = level.Skills.Where(x => x.id == skill.id).FirstOrDefault();
+            cl.Skills.Add(skill.Clone(savedSkill.skillLevel));
         }
 
         cl.hp = level.hp;

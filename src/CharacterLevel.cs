@@ -37,14 +37,14 @@ public class CharacterLevel
                 // Skills are rebuilt from the global list at the saved level; ids not found there
                 // are dropped without notice.
                 this.Skills.Clear();
-                List<Skill> ss = new List<Skill>();
-                Utilities.ReadXml<Skill>(this._skills, ss);
+                List<Skill> savedSkills = new List<Skill>();
+                Utilities.ReadXml<Skill>(this._skills, savedSkills);
 
-                foreach (var item in ss)
+                foreach (var savedSkill in savedSkills)
                 {
-                    Skill s = GameManager.skills.Where(o => o.id == item.id).FirstOrDefault();
-                    if (s != null)
-                        this.Skills.Add(s.Clone(item.skillLevel));
+                    Skill skill = GameManager.skills.Where(o => o.id == savedSkill.id).FirstOrDefault();
+                    if (skill != null)
+                        this.Skills.Add(skill.Clone(savedSkill.skillLevel));
                 }
             }
         }

@@ -73,7 +73,7 @@ public class Skill
                 // Clearing first means assigning the same string twice does not add the actions
                 // twice.
                 Actions1.Clear();
-                StringReader sr = new StringReader(_actions1.ToString());
+                StringReader sr = new StringReader(_actions1);
                 // Throws on malformed XML, after the list has already been cleared.
                 XElement top = XElement.Load(sr);
                 top.Elements().ToList().ForEach(r =>
@@ -110,7 +110,7 @@ public class Skill
             if (!string.IsNullOrEmpty(_actions2))
             {
                 Actions2.Clear();
-                StringReader sr = new StringReader(_actions2.ToString());
+                StringReader sr = new StringReader(_actions2);
                 XElement top = XElement.Load(sr);
                 top.Elements().ToList().ForEach(r =>
                 {
@@ -142,7 +142,7 @@ public class Skill
             if (!string.IsNullOrEmpty(_actions3))
             {
                 Actions3.Clear();
-                StringReader sr = new StringReader(_actions3.ToString());
+                StringReader sr = new StringReader(_actions3);
                 XElement top = XElement.Load(sr);
                 top.Elements().ToList().ForEach(r =>
                 {
@@ -174,7 +174,7 @@ public class Skill
             if (!string.IsNullOrEmpty(_actions4))
             {
                 Actions4.Clear();
-                StringReader sr = new StringReader(_actions4.ToString());
+                StringReader sr = new StringReader(_actions4);
                 XElement top = XElement.Load(sr);
                 top.Elements().ToList().ForEach(r =>
                 {
@@ -206,7 +206,7 @@ public class Skill
             if (!string.IsNullOrEmpty(_actions5))
             {
                 Actions5.Clear();
-                StringReader sr = new StringReader(_actions5.ToString());
+                StringReader sr = new StringReader(_actions5);
                 XElement top = XElement.Load(sr);
                 top.Elements().ToList().ForEach(r =>
                 {

@@ -64,12 +64,12 @@ public static class Utilities
 
     public static void ReadXml<T>(string content, List<T> collection)
     {
-        StringReader sr = new StringReader(content.ToString());
+        StringReader sr = new StringReader(content);
         XElement top = XElement.Load(sr);
         top.Elements().ToList().ForEach(r => {
             Type classType = typeof(T);
             // T needs a public parameterless constructor.
-            T oItem = (T)Activator.CreateInstance(classType);
+            T item = (T)Activator.CreateInstance(classType);
 
             StringReader sRead = new StringReader(r.ToString());
             XElement elem = XElement.Load(sRead);
@@ -77,17 +77,17 @@ public static class Utilities
             {
                 // Elements with children are passed on as raw XML, so setters such as items can
                 // parse them. Leaf elements pass only their text.
-                string content1 = e.HasElements ? e.ToString() : e.Value;
+                string elementText = e.HasElements ? e.ToString() : e.Value;
                 // Names are matched case-sensitively. Elements with no matching property are
                 // ignored.
-                PropertyInfo pi1 = classType.GetProperty(e.Name.ToString(), BindingFlags.Public | BindingFlags.Instance);
-                if (pi1 != null)
+                PropertyInfo property = classType.GetProperty(e.Name.ToString(), BindingFlags.Public | BindingFlags.Instance);
+                if (property != null)
                 {
-                    ChangePropertyValue(pi1, content1, oItem);
+                    ChangePropertyValue(property, elementText, item);
                 }
             });
 
-            collection.Add(oItem);
+            collection.Add(item);
 
         });
     }
