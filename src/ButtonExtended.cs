@@ -20,27 +20,27 @@ public class ButtonExtended : Button, IPointerClickHandler {
             var ic = gameObject.GetComponent<ItemController>();
             if (ic != null)
             {
-                string ttype = string.Empty;
+                string tooltipId = string.Empty;
                 // Any slot name not listed, such as a weapon slot, falls through to the weapon
                 // tooltip.
                 switch (ic.actualSlot)
                 {
                     case "CraftingResult":
-                        ttype = "tooltip_inventoryCraftingResult";
+                        tooltipId = "tooltip_inventoryCraftingResult";
                         break;
                     case "Crafting1":
                     case "Crafting2":
-                        ttype = "tooltip_inventoryCraftComponentOccupied";
+                        tooltipId = "tooltip_inventoryCraftComponentOccupied";
                         break;
                     case "Armor":
-                        ttype = "tooltip_inventoryEquipArmorOccupied";
+                        tooltipId = "tooltip_inventoryEquipArmorOccupied";
                         break;
                     default:
-                        ttype = "tooltip_inventoryEquipWeaponOccupied";
+                        tooltipId = "tooltip_inventoryEquipWeaponOccupied";
                         break;
                 }
 
-                ic.SetTooltip(ttype, ic.item);
+                ic.SetTooltip(tooltipId, ic.item);
             }
         }
 
@@ -88,7 +88,7 @@ public class ButtonExtended : Button, IPointerClickHandler {
                     // hidden; the original is restored and the copy destroyed if the drop is
                     // refused.
                     GameObject source = gameObject.GetComponentInChildren<ItemController>().gameObject;
-                    GameObject targetCopy = GameObject.Instantiate(source, GameManager.inventoryManager.inventoryCanvas.transform) as GameObject;
+                    GameObject targetCopy = GameObject.Instantiate(source, GameManager.inventoryManager.inventoryCanvas.transform);
                     
                     source.SetActive(false);
                     

@@ -41,7 +41,7 @@ public class CutSceneManager : MonoBehaviour {
             GameManager.SetActiveSceneOnLoad("MainGame");
             SceneManager.UnloadSceneAsync("CutScene");
             if (!string.IsNullOrEmpty(GameManager.startTutorialDialogue))
-                GameManager.StartDialogue(GameManager.startTutorialDialogue, 0);
+                GameManager.StartDialogue(GameManager.startTutorialDialogue, (int)DialoguePosition.Full);
         }
     }
 }

@@ -47,9 +47,9 @@ public class Hormones : MonoBehaviour
 			hormoneVal--;
 
 			// Integer division: 99 gives 9 (ten slashes), 25 gives 2.
-			float test = hormoneVal/10;
+			float band = hormoneVal/10;
 
-			int hormones = Mathf.RoundToInt(test);
+			int hormones = Mathf.RoundToInt(band);
 
 			print(hormones);
 

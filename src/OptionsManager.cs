@@ -285,17 +285,17 @@ public class OptionsManager : MonoBehaviour {
 	public void SetTooltip(string tooltipId){
 		// Each call creates a new tooltip; HideTooltip must be called before the next one or the
 		// previous instance is no longer tracked.
-		GameObject act = Instantiate (tooltipPrefab, tooltipParent.transform) as GameObject;
-		act.SetActive (true);
-		act.transform.localScale = new Vector3 (1, 1, 1);
-		act.GetComponent<TooltipController>().tooltipCanvas = tooltipParent;
+		GameObject newTooltip = Instantiate (tooltipPrefab, tooltipParent.transform);
+		newTooltip.SetActive (true);
+		newTooltip.transform.localScale = new Vector3 (1, 1, 1);
+		newTooltip.GetComponent<TooltipController>().tooltipCanvas = tooltipParent;
 		// CreateTooltip returns the delay in seconds; the tooltip stays at whatever alpha the
 		// prefab has until Update counts that delay down.
-		float timerShow = act.GetComponent<TooltipController> ().CreateTooltip (tooltipId);
+		float timerShow = newTooltip.GetComponent<TooltipController> ().CreateTooltip (tooltipId);
 		// Called once right away so the tooltip is laid out before it becomes visible.
-		act.GetComponent<TooltipController> ().Update ();
+		newTooltip.GetComponent<TooltipController> ().Update ();
 
-		actualTooltip = act;
+		actualTooltip = newTooltip;
 		timerTooltip = timerShow;
 		timingShowTooltip = true;
 	}
