@@ -132,7 +132,7 @@ public class NodeController : MonoBehaviour {
         set
         {
             _active = value;
-            base.gameObject.GetComponentsInChildren<Button>(true).Where(i => i.name == "NodeButton").FirstOrDefault().gameObject.SetActive(_active);
+            gameObject.GetComponentsInChildren<Button>(true).Where(i => i.name == "NodeButton").FirstOrDefault().gameObject.SetActive(_active);
 
             UpdateNodeAppearance();
         }
@@ -218,7 +218,7 @@ public class NodeController : MonoBehaviour {
         // the node is active, visited or targeted.
         innerNode.SetActive((active || visited || targetNode) && !_currentNode && !hidden);
 
-        var nodeImage = base.gameObject.GetComponentsInChildren<RawImage>(true).Where(i => i.name == "NodeImage").FirstOrDefault();
+        var nodeImage = gameObject.GetComponentsInChildren<RawImage>(true).Where(i => i.name == "NodeImage").FirstOrDefault();
         if (nodeImage != null)
         {
             nodeImage.texture = (hasPlaces ? (active ? activeNodeWithPlaces : inactiveNodeWithPlaces) : (active ? activeNodeNoPlaces : inactiveNodeNoPlaces));
